@@ -1,0 +1,40 @@
+/*
+ * The tests' host: the plug-in is started once per run, as the loader starts it, since its statics
+ * and Harmony patches are process-wide; each test then enters a fresh Level_ scene of the
+ * stand-ins' objects with the local player spawned in it.
+ */
+using System;
+using System.IO;
+using System.Linq;
+using BepInEx;
+using BepInEx.Bootstrap;
+using Photon.Pun;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace coopPlus.Tests
+{
+    public static class Host
+    {
+        private static readonly Lazy<BaseUnityPlugin> _plugin =
+            new Lazy<BaseUnityPlugin>(() => Chainloader.LoadPlugins(Path.Combine(AppContext.BaseDirectory, "coopPlus.dll")).Single());
+
+        public static BaseUnityPlugin Plugin => _plugin.Value;
+
+        /// <summary>A fresh level with the player's settings at their defaults; returns the local player.</summary>
+        public static Character EnterLevel(string sceneName = "Level_1")
+        {
+            _ = Plugin;
+            PhotonNetwork.InRoom = false;
+            PhotonNetwork.MasterClient = PhotonNetwork.LocalPlayer;
+            Ascents.etcDamageMultiplier = 1f;
+            Ascents.climbStaminaMultiplier = 1f;
+            GameScene.Enter(sceneName);
+            Character player = GameScene.SpawnPlayer(Vector3.zero);
+            EngineLoop.Step();
+            return player;
+        }
+    }
+}
