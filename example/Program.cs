@@ -1,40 +1,22 @@
 /*
  * The start. It plays the host and the player, and no more: the loader starts the plug-in from the
- * built coopPlus.dll, a Level_ scene with the game's objects is entered, the local player is spawned
- * and sprints a while, then rests. It prints the plug-in's log as it goes, the HUD's bars and what
- * the player ends with.
+ * built coopPlus.dll, then each play (all of them, or those named on the command line) enters a
+ * Level_ scene with the game's objects, spawns the local player and acts as a player would. The
+ * plug-in's log is printed as it goes, and each play prints what the players end with.
  */
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using BepInEx.Bootstrap;
 using Photon.Pun;
-using UnityEngine;
 
 Chainloader.LoadPlugins(Path.Combine(AppContext.BaseDirectory, "coopPlus.dll"));
-
 PhotonNetwork.InRoom = true;
-GameScene.Enter("Level_1");
-Character player = GameScene.SpawnPlayer(Vector3.zero);
-EngineLoop.Step();
 
-Console.WriteLine("The player sprints for 15 s, then rests for 5 s.");
-player.input.movementInput = Vector2.up;
-player.data.isSprinting = true;
-EngineLoop.Run(15f);
-player.data.isSprinting = false;
-player.input.movementInput = Vector2.zero;
-EngineLoop.Run(5f);
-
-foreach (BarAffliction bar in GUIManager.instance.bar.afflictions.Where(b => b.name.EndsWith("CustomBar")))
-    Console.WriteLine($"HUD bar {bar.name}: size {bar.size:F1}, shown {bar.gameObject.activeSelf}");
-Console.WriteLine($"Fatigue {Read(player, "FatigueTracker", "fatigueValue"):F4}, " +
-    $"dizziness {Read(player, "DizzinessTracker", "dizzinessValue"):F4}, " +
-    $"stamina {player.data.currentStamina:F4} (+{player.data.extraStamina:F4} bonus)");
-
-// The host does not know the plug-in's types; it reads the components it sees on the player.
-static float Read(Character character, string component, string field)
+foreach (MethodInfo play in typeof(Play).GetMethods(BindingFlags.Public | BindingFlags.Static | BindingFlags.DeclaredOnly)
+    .Where(m => args.Length == 0 || args.Contains(m.Name, StringComparer.OrdinalIgnoreCase)).OrderBy(m => m.Name))
 {
-    MonoBehaviour c = character.GetComponents<MonoBehaviour>().First(m => m.GetType().Name == component);
-    return (float)c.GetType().GetField(field).GetValue(c);
+    Console.WriteLine($"===== {play.Name} =====");
+    play.Invoke(null, null);
 }
