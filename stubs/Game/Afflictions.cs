@@ -78,4 +78,24 @@ namespace Peak.Afflictions
             afflictions.SetStatus(CharacterAfflictions.STATUSTYPE.Injury, UnityEngine.Random.Range(0f, 0.2f));
         }
     }
+
+    public class Affliction_Invincibility : Affliction
+    {
+        public override AfflictionType GetAfflictionType() => AfflictionType.Invincibility;
+    }
+
+    public class Affliction_ScoutEffigy : Affliction
+    {
+        public override AfflictionType GetAfflictionType() => AfflictionType.ScoutEffigy;
+    }
+
+    public class Affliction_Spores : Affliction
+    {
+        public override AfflictionType GetAfflictionType() => AfflictionType.Spores;
+    }
+
+    public class Affliction_Blizzard : Affliction
+    {
+        public override AfflictionType GetAfflictionType() => AfflictionType.Blizzard;
+    }
 }
