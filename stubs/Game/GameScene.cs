@@ -33,6 +33,7 @@ public static class GameScene
         new GameObject("MainCamera", typeof(MainCamera)).transform.position = new Vector3(0f, 1.6f, 0f);
         new GameObject("GamefeelHandler", typeof(GamefeelHandler));
         new GameObject("GUIManager", typeof(RectTransform), typeof(GUIManager));
+        new GameObject("EmoteWheel", typeof(EmoteWheel));
         new GameObject("GameUtils", typeof(GameUtils));
 
         ItemDatabase db = new ItemDatabase();
