@@ -125,7 +125,7 @@ namespace UnityEngine
             return true;
         }
 
-        /// <summary>Every hit along the ray, nearest first; a radius widens each box by that much.</summary>
+        /// <summary>Every hit along the ray, nearest first; a radius widens each box by that much. A box the ray starts inside is not hit.</summary>
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity,
             int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal, float radius = 0f)
         {
@@ -136,6 +136,7 @@ namespace UnityEngine
             {
                 Bounds b = c.bounds;
                 b.size += Vector3.one * radius * 2f;
+                if (b.Contains(origin)) continue;
                 if (IntersectBox(origin, dir, b, out float dist, out Vector3 normal) && dist <= maxDistance)
                     hits.Add(new RaycastHit { point = origin + dir * dist, normal = normal, distance = dist, collider = c });
             }
