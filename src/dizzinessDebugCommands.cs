@@ -43,6 +43,7 @@ namespace coopPlus
             }
         }
 
+        [ConsoleCommand]
         public static void TestDizzinessReduction()
         {
             Character c = Character.localCharacter;
