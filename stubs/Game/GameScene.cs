@@ -35,8 +35,8 @@ public static class GameScene
         new GameObject("GUIManager", typeof(RectTransform), typeof(GUIManager));
         new GameObject("GameUtils", typeof(GameUtils));
 
-        ItemDatabase db = new ItemDatabase();
-        SingletonAsset<ItemDatabase>.Instance = db;
+        // The item database is one asset for the whole game: loaded once, it keeps what is added to it.
+        ItemDatabase db = SingletonAsset<ItemDatabase>.Instance ??= new ItemDatabase();
 
         GameObject cureAll = ItemPrefab(db, 24, "Cure-All", typeof(Action_ReduceUses));
         GameObject blastObject = new GameObject("AOE_CureAll");

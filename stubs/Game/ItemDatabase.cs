@@ -1,5 +1,5 @@
-/* Stand-in for the game's item database asset: every item prefab by item ID. The level sets it
-   as SingletonAsset<ItemDatabase>.Instance when it loads. */
+/* Stand-in for the game's item database asset: every item prefab by item ID. The game loads it
+   once as SingletonAsset<ItemDatabase>.Instance; each level puts its item prefabs in. */
 using System.Collections.Generic;
 using Zorro.Core;
 
