@@ -14,14 +14,12 @@ public static partial class Play
         GameScene.SpawnItem(71, friend.transform.position).Hold(friend);
         GameUtils.instance.StartFeed(friend.photonView.ViewID, player.photonView.ViewID, 71, 0.5f);
         EngineLoop.Run(0.6f);
-        Console.Write("Fed by Player 2 -> ");
-        Report(player);
+        Console.Write("Fed by Player 2 -> "); Report(player);
 
         GameScene.SpawnItem(71, player.transform.position).Hold(player);
         GameUtils.instance.StartFeed(player.photonView.ViewID, friend.photonView.ViewID, 71, 0.5f);
         EngineLoop.Run(0.6f);
-        Console.Write("Fed Player 2 -> ");
-        Report(player);
+        Console.Write("Fed Player 2 -> "); Report(player);
     }
 
     /// <summary>At night the cold local player stands 1 m from Player 2 for 3 s.</summary>
