@@ -19,6 +19,8 @@ public class CharacterData : MonoBehaviour
     public bool isVineClimbing;
     public bool isGrounded = true;
     public float groundedFor;
+    // On a slope too steep to stand on: the body keeps the speed the slope gives it.
+    public bool isSliding;
 
     public bool passedOut;
     public bool fullyPassedOut;

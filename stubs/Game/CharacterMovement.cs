@@ -1,8 +1,9 @@
 /* Stand-in for the game's CharacterMovement. Each frame, for the player's own character: samples the
  * input, turns the look input into look values (CameraLook), turns the movement input into world
  * movement, spends sprint stamina and jumps when asked. For every copy: eases each ragdoll part's
- * velocity towards the walking velocity (speed scaled by movementModifier and ragdoll control), moves
- * the character along the ground with the hip's velocity, and lands it after a jump or a climb. */
+ * velocity towards the walking velocity (speed scaled by movementModifier and ragdoll control), unless
+ * it slides (then the body keeps the speed it has), moves the character along the ground with the
+ * hip's velocity, and lands it after a jump or a climb. */
 using System.Runtime.CompilerServices;
 using Photon.Pun;
 using UnityEngine;
@@ -48,8 +49,11 @@ public class CharacterMovement : MonoBehaviour
         bool climbing = data.isClimbing || data.isRopeClimbing || data.isVineClimbing;
         float speed = climbing ? 0f : WalkSpeed * (data.isSprinting ? SprintMultiplier : 1f) * movementModifier * data.currentRagdollControll;
         Vector3 targetVelocity = data.worldMovementInput * speed;
-        foreach (Bodypart part in character.refs.ragdoll.partList)
-            part.Rig.linearVelocity = Vector3.Lerp(part.Rig.linearVelocity, targetVelocity, Responsiveness * dt);
+        if (!data.isSliding)
+        {
+            foreach (Bodypart part in character.refs.ragdoll.partList)
+                part.Rig.linearVelocity = Vector3.Lerp(part.Rig.linearVelocity, targetVelocity, Responsiveness * dt);
+        }
 
         Vector3 velocity = character.GetBodypart(BodypartType.Hip).Rig.linearVelocity;
         character.transform.position += new Vector3(velocity.x, 0f, velocity.z) * dt;
