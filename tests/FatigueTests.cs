@@ -72,13 +72,13 @@ namespace coopPlus.Tests
             Character p = Host.EnterLevel();
             List<float> penalties = Sprint(p, 10.5f);
             Assert.Single(penalties);
-            for (int i = 0; i < 12; i++)
+            for (int i = 0; i < 66; i++)
             {
-                p.AddStamina(0.02f); // the game's regeneration: a little, spent again at once
-                penalties.AddRange(Sprint(p, 0.5f));
+                p.AddStamina(0.004f); // the game's regeneration: a trickle, spent again at once
+                penalties.AddRange(Sprint(p, 0.1f));
             }
             Assert.Equal(4, penalties.Count);
-            Assert.All(penalties.Zip(penalties.Skip(1), (a, b) => b - a), gap => Assert.InRange(gap, 1.99f, 2.1f));
+            Assert.All(penalties.Zip(penalties.Skip(1), (a, b) => b - a), gap => Assert.InRange(gap, 1.99f, 2.05f));
         }
 
         [Theory]
