@@ -176,14 +176,15 @@ namespace coopPlus.Tests
         {
             Character player = Host.EnterLevel();
             Character near = Other(new Vector3(7f, 0f, 0f)), far = Other(new Vector3(8f, 0f, 0f));
-            Wear(player, exertion: 5f); Wear(near); Wear(far);
+            // Above 0.1 the plug-in holds and wobbles the player's input, and the player would wander off.
+            Wear(player, dizziness: 0.1f, exertion: 5f); Wear(near); Wear(far);
             Lantern lantern = InHand(43, player).GetComponent<Lantern>();
             lantern.lit = true;
 
             EngineLoop.Run(2f);
 
             Assert.Equal(0.35f, F(player).fatigueValue, 2);
-            Assert.Equal(0.35f, D(player).dizzinessValue, 3);
+            Assert.Equal(0.05f, D(player).dizzinessValue, 3);
             Assert.InRange(F(player)._staminaUsedInWindow, 3.85f, 4.0f);
             Assert.Equal((0.35f, 0.35f, 3f), Rounded(near));
             Assert.Equal((0.4f, 0.4f), (F(far).fatigueValue, D(far).dizzinessValue));
