@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Peak.Afflictions;
 using Photon.Pun;
-using Photon.Realtime;
 using UnityEngine;
 using Xunit;
 
@@ -196,8 +195,7 @@ namespace coopPlus.Tests
         public void ChaosClearsBothThenRerollsThemIntoTheRoomLeftAndPushesTheStatuses()
         {
             Character p = Host.EnterLevel();
-            Character copy = PhotonNetwork.Instantiate("Character", Vector3.zero, Quaternion.identity,
-                PhotonNetwork.LocalPlayer, new Player(2, "Player 2"), p.photonView.ViewID).GetComponent<Character>();
+            Character copy = Host.CopyOnOtherClient(p);
             FatigueTracker fatigue = p.GetComponent<FatigueTracker>();
             Dizzy(p).dizzinessValue = fatigue.fatigueValue = 0.5f;
             Random.InitState(3);

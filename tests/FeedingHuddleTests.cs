@@ -1,5 +1,4 @@
 using Photon.Pun;
-using Photon.Realtime;
 using UnityEngine;
 using Xunit;
 
@@ -7,12 +6,6 @@ namespace coopPlus.Tests
 {
     public class FeedingHuddleTests
     {
-        private static readonly Player Other = new Player(2, "Player 2");
-
-        // This client's copy of another player's character.
-        private static Character Remote(Vector3 position) =>
-            PhotonNetwork.Instantiate("Character", position, Quaternion.identity, Other, PhotonNetwork.LocalPlayer).GetComponent<Character>();
-
         private static int Id(Character c) => c.photonView.ViewID;
 
         private static Character WithItem(Character c)
@@ -25,7 +18,7 @@ namespace coopPlus.Tests
         public void FedPlayerGetsTheMultipliedBonusAndTheGiverTheFlatOne()
         {
             Character player = Host.EnterLevel();
-            Character friend = WithItem(Remote(new Vector3(1f, 0f, 0f)));
+            Character friend = WithItem(Host.SpawnOther(new Vector3(1f, 0f, 0f)));
 
             GameUtils.instance.StartFeed(Id(friend), Id(player), 71, 0.5f);
             EngineLoop.Run(0.6f);
@@ -44,8 +37,8 @@ namespace coopPlus.Tests
         public void FeedMultipliesOnlyTheNextPositiveBonusWithinASecondUntilEndFeed()
         {
             Character player = Host.EnterLevel();
-            Character friend = Remote(new Vector3(1f, 0f, 0f));
-            Character stranger = Remote(new Vector3(-1f, 0f, 0f));
+            Character friend = Host.SpawnOther(new Vector3(1f, 0f, 0f));
+            Character stranger = Host.SpawnOther(new Vector3(-1f, 0f, 0f));
             GameUtils utils = GameUtils.instance;
 
             // A zero bonus leaves the mark; the next positive one is multiplied, the one after is not.
@@ -83,7 +76,7 @@ namespace coopPlus.Tests
             Character player = Host.EnterLevel();
             DayNightManager.instance.isDay = isDay;
             player.refs.afflictions.SetStatus(CharacterAfflictions.STATUSTYPE.Cold, 0.5f);
-            foreach (Vector3 source in sources) Remote(source);
+            foreach (Vector3 source in sources) Host.SpawnOther(source);
             EngineLoop.Run(0.75f, 1f / fps);
             return player;
         }
@@ -116,7 +109,7 @@ namespace coopPlus.Tests
         public void HeatSourcesQuietFor30sAreDroppedOnA3600thFrame()
         {
             Character player = Huddle(0f, 60);
-            Character friend = Remote(new Vector3(1f, 0f, 0f));
+            Character friend = Host.SpawnOther(new Vector3(1f, 0f, 0f));
             EngineLoop.Run(0.1f);
             var stacks = HuddleUpState.ColdReductionTracker[Id(player)];
             int source = friend.refs.heatEmission.GetInstanceID();

@@ -9,6 +9,7 @@ using System.Linq;
 using BepInEx;
 using BepInEx.Bootstrap;
 using Photon.Pun;
+using Photon.Realtime;
 using UnityEngine;
 using Xunit;
 
@@ -22,6 +23,18 @@ namespace coopPlus.Tests
             new Lazy<BaseUnityPlugin>(() => Chainloader.LoadPlugins(Path.Combine(AppContext.BaseDirectory, "coopPlus.dll")).Single());
 
         public static BaseUnityPlugin Plugin => _plugin.Value;
+
+        /// <summary>Another player in the room.</summary>
+        public static readonly Player OtherPlayer = new Player(2, "Player 2");
+
+        /// <summary>This client's copy of the other player's character.</summary>
+        public static Character SpawnOther(Vector3 position) =>
+            PhotonNetwork.Instantiate("Character", position, Quaternion.identity, OtherPlayer, PhotonNetwork.LocalPlayer).GetComponent<Character>();
+
+        /// <summary>The other player's client's copy of this client's character.</summary>
+        public static Character CopyOnOtherClient(Character character) =>
+            PhotonNetwork.Instantiate("Character", character.transform.position, Quaternion.identity,
+                PhotonNetwork.LocalPlayer, OtherPlayer, character.photonView.ViewID).GetComponent<Character>();
 
         /// <summary>A fresh level with the player's settings at their defaults; returns the local player.</summary>
         public static Character EnterLevel(string sceneName = "Level_1")

@@ -5,7 +5,6 @@
  * and a lit lantern held a while. Another player is this client's copy of them.
  */
 using Photon.Pun;
-using Photon.Realtime;
 using UnityEngine;
 using Xunit;
 
@@ -13,11 +12,6 @@ namespace coopPlus.Tests
 {
     public class ItemTests
     {
-        private static readonly Player Pal = new Player(2, "Player 2");
-
-        private static Character Other(Vector3 at) =>
-            PhotonNetwork.Instantiate("Character", at, Quaternion.identity, Pal, PhotonNetwork.LocalPlayer).GetComponent<Character>();
-
         private static FatigueTracker F(Character c) => c.GetComponent<FatigueTracker>();
         private static DizzinessTracker D(Character c) => c.GetComponent<DizzinessTracker>();
 
@@ -60,7 +54,7 @@ namespace coopPlus.Tests
         public void AnotherPlayerEatingOnThisClientLeavesTheirCopyAlone()
         {
             Host.EnterLevel();
-            Character pal = Other(new Vector3(3f, 0f, 0f));
+            Character pal = Host.SpawnOther(new Vector3(3f, 0f, 0f));
             foreach (ushort id in new ushort[] { 24, 110, 71 })
             {
                 Wear(pal);
@@ -73,7 +67,7 @@ namespace coopPlus.Tests
         public void CureAllBlastOnTheMasterAsksEveryoneInRangeByFalloffCarriedPlayerIncluded()
         {
             Character player = Host.EnterLevel();
-            Character carrier = Other(new Vector3(5f, 0f, 0f));
+            Character carrier = Host.SpawnOther(new Vector3(5f, 0f, 0f));
             Wear(player);
 
             // Range 6, factorPow 1: 3 m from the player's center gives 0.10 x 0.5.
@@ -99,7 +93,7 @@ namespace coopPlus.Tests
                 aoe.Explode();
             }
 
-            PhotonNetwork.MasterClient = Pal;
+            PhotonNetwork.MasterClient = Host.OtherPlayer;
             Blast();
             PhotonNetwork.MasterClient = PhotonNetwork.LocalPlayer;
 
@@ -117,7 +111,7 @@ namespace coopPlus.Tests
         public void DartHitClearsTheHitLocalPlayerOnly()
         {
             Character player = Host.EnterLevel();
-            Character shooter = Other(new Vector3(0f, 0f, -5f));
+            Character shooter = Host.SpawnOther(new Vector3(0f, 0f, -5f));
             Wear(player);
             Wear(shooter);
 
@@ -142,7 +136,7 @@ namespace coopPlus.Tests
         public void CursedSkullBlastClearsEveryoneWithin900AndItsClearAllTheLocalPlayer()
         {
             Character player = Host.EnterLevel();
-            Character near = Other(new Vector3(800f, 0f, 0f)), far = Other(new Vector3(-950f, 0f, 0f));
+            Character near = Host.SpawnOther(new Vector3(800f, 0f, 0f)), far = Host.SpawnOther(new Vector3(-950f, 0f, 0f));
             Wear(player); Wear(near); Wear(far);
 
             GameScene.SpawnItem(25, new Vector3(0f, 1f, 0f)).GetComponent<ItemCooking>().CookingExplodeImpl();
@@ -159,7 +153,7 @@ namespace coopPlus.Tests
         public void FaerieLanternBlastLowersBothByFalloffWithin4Point8()
         {
             Character player = Host.EnterLevel();
-            Character near = Other(new Vector3(4f, 0f, 0f)), far = Other(new Vector3(-5f, 0f, 0f));
+            Character near = Host.SpawnOther(new Vector3(4f, 0f, 0f)), far = Host.SpawnOther(new Vector3(-5f, 0f, 0f));
             Wear(player); Wear(near); Wear(far);
 
             GameScene.SpawnItem(43, new Vector3(0f, 1f, 2.4f)).GetComponent<ItemCooking>().CookingExplodeImpl();
@@ -175,7 +169,7 @@ namespace coopPlus.Tests
         public void LitFaerieLanternEasesEveryoneWithin7Point2AndTheLocalPlayersExertion()
         {
             Character player = Host.EnterLevel();
-            Character near = Other(new Vector3(7f, 0f, 0f)), far = Other(new Vector3(8f, 0f, 0f));
+            Character near = Host.SpawnOther(new Vector3(7f, 0f, 0f)), far = Host.SpawnOther(new Vector3(8f, 0f, 0f));
             // Above 0.1 the plug-in holds and wobbles the player's input, and the player would wander off.
             Wear(player, dizziness: 0.1f, exertion: 5f); Wear(near); Wear(far);
             Lantern lantern = InHand(43, player).GetComponent<Lantern>();
@@ -237,7 +231,7 @@ namespace coopPlus.Tests
         public void ItemsFedByAnotherPlayerActOnce()
         {
             Character player = Host.EnterLevel();
-            Character pal = Other(new Vector3(1f, 0f, 0f));
+            Character pal = Host.SpawnOther(new Vector3(1f, 0f, 0f));
             Wear(player);
             Wear(pal);
 

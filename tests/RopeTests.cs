@@ -1,6 +1,5 @@
 using HarmonyLib;
 using Photon.Pun;
-using Photon.Realtime;
 using UnityEngine;
 using Xunit;
 
@@ -82,10 +81,8 @@ namespace coopPlus.Tests
         public void RangesAreSetEachFrameOnTheOwnersClientOnly()
         {
             EnterOnGround();
-            var other = new Player(2, "Player 2");
-            Character remote = PhotonNetwork.Instantiate("Character", new Vector3(5f, 10f, 0f), Quaternion.identity, other, PhotonNetwork.LocalPlayer)
-                .GetComponent<Character>();
-            Item remoteRope = PhotonNetwork.Instantiate("0_Items/Anchor Rope", new Vector3(5f, 10f, 0f), Quaternion.identity, other, PhotonNetwork.LocalPlayer)
+            Character remote = Host.SpawnOther(new Vector3(5f, 10f, 0f));
+            Item remoteRope = PhotonNetwork.Instantiate("0_Items/Anchor Rope", new Vector3(5f, 10f, 0f), Quaternion.identity, Host.OtherPlayer, PhotonNetwork.LocalPlayer)
                 .GetComponent<Item>();
             remoteRope.Hold(remote);
             RopeTier remoteTier = remoteRope.GetComponent<RopeTier>();

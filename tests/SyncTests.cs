@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Photon.Pun;
-using Photon.Realtime;
 using UnityEngine;
 using Xunit;
 
@@ -13,8 +12,7 @@ namespace coopPlus.Tests
         private static (Character owner, Character copy) EnterWithCopy(bool inRoom)
         {
             Character owner = Host.EnterLevel();
-            Character copy = PhotonNetwork.Instantiate("Character", Vector3.zero, Quaternion.identity,
-                PhotonNetwork.LocalPlayer, new Player(2, "Player 2"), owner.photonView.ViewID).GetComponent<Character>();
+            Character copy = Host.CopyOnOtherClient(owner);
             PhotonNetwork.InRoom = inRoom;
             return (owner, copy);
         }
