@@ -3,7 +3,7 @@
  * "material NAME shader=SHADER" makes a material, "object NAME" a GameObject (indented two spaces
  * under its parent), and "component TYPE member=value ..." a component on the object above it.
  * Values may name materials (comma-separated for arrays). Objects loaded from a bundle are assets:
- * they are not in the scene and run no messages until instantiated. Resources holds named assets.
+ * they are not in the scene and run no messages until instantiated.
  */
 using System;
 using System.Collections.Generic;
@@ -106,17 +106,5 @@ namespace UnityEngine
         }
 
         public Object[] LoadAllAssets() => _assets.ToArray();
-
-        public T LoadAsset<T>(string name) where T : Object => _assets.OfType<T>().FirstOrDefault(a => a.name == name);
-
-        public void Unload(bool unloadAllLoadedObjects) { }
-    }
-
-    public static class Resources
-    {
-        /// <summary>Stand-in extra: the game's named assets.</summary>
-        public static readonly Dictionary<string, Object> Registry = new Dictionary<string, Object>();
-
-        public static T Load<T>(string path) where T : Object => Registry.TryGetValue(path, out var o) ? o as T : null;
     }
 }

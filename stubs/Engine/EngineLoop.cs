@@ -15,11 +15,8 @@ namespace UnityEngine
     {
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; } = 1f / 60f;
-        public static float unscaledDeltaTime => deltaTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static int frameCount { get; internal set; }
-        public static float timeScale { get; set; } = 1f;
-        public static float realtimeSinceStartup => time;
     }
 
     public class YieldInstruction { }
@@ -28,23 +25,6 @@ namespace UnityEngine
     {
         internal readonly float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
-    }
-
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public void Reset() { }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-        public WaitUntil(Func<bool> predicate) { _predicate = predicate; }
-        public override bool keepWaiting => !_predicate();
     }
 
     public sealed class Coroutine : YieldInstruction
@@ -306,18 +286,12 @@ namespace UnityEngine
         {
             var go = new GameObject(source.name, source.transform is RectTransform ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
             go.layer = source.layer;
-            go.tag = source.tag;
             go.SetActive(source.activeSelf);
             map[source] = go;
             map[source.transform] = go.transform;
             go.transform.localPosition = source.transform.localPosition;
             go.transform.localRotation = source.transform.localRotation;
-            go.transform.localScale = source.transform.localScale;
-            if (source.transform is RectTransform srt && go.transform is RectTransform rt)
-            {
-                rt.sizeDelta = srt.sizeDelta;
-                rt.anchoredPosition = srt.anchoredPosition;
-            }
+            if (source.transform is RectTransform srt && go.transform is RectTransform rt) rt.sizeDelta = srt.sizeDelta;
             foreach (var c in source.components.Skip(1))
             {
                 var copy = (Component)c.ShallowCopy();

@@ -14,10 +14,7 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public Vector3 linearVelocity { get; set; }
-        public Vector3 angularVelocity { get; set; }
         public float mass { get; set; } = 1f;
-        public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
 
         public Vector3 position
         {
@@ -35,9 +32,6 @@ namespace UnityEngine
                 case ForceMode.Acceleration: linearVelocity += force * Time.fixedDeltaTime; break;
             }
         }
-
-        public void Sleep() => linearVelocity = Vector3.zero;
-        public void WakeUp() { }
     }
 
     public abstract class Collider : Component
@@ -45,7 +39,6 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
         public abstract Bounds bounds { get; }
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
 
         public virtual Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
     }
@@ -57,19 +50,6 @@ namespace UnityEngine
         public override Bounds bounds => new Bounds(transform.position + center, size);
     }
 
-    public class SphereCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        public override Bounds bounds => new Bounds(transform.position + center, Vector3.one * radius * 2f);
-
-        public override Vector3 ClosestPoint(Vector3 position)
-        {
-            Vector3 c = transform.position + center, d = position - c;
-            return d.magnitude <= radius ? position : c + d.normalized * radius;
-        }
-    }
-
     public struct RaycastHit
     {
         public Vector3 point { get; set; }
@@ -77,7 +57,6 @@ namespace UnityEngine
         public float distance { get; set; }
         public Collider collider { get; set; }
         public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
     }
 
     public static class Physics
@@ -105,29 +84,13 @@ namespace UnityEngine
             return true;
         }
 
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
-            Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
-            Raycast(origin, direction, out _, maxDistance, layerMask);
-
         public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers,
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
             Raycast(start, end - start, out hitInfo, Vector3.Distance(start, end), layerMask, queryTriggerInteraction);
 
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            hitInfo = default;
-            RaycastHit[] hits = RaycastAll(origin, direction, maxDistance, layerMask, queryTriggerInteraction, radius);
-            if (hits.Length == 0) return false;
-            hitInfo = hits[0];
-            return true;
-        }
-
-        /// <summary>Every hit along the ray, nearest first; a radius widens each box by that much. A box the ray starts inside is not hit.</summary>
+        /// <summary>Every hit along the ray, nearest first. A box the ray starts inside is not hit.</summary>
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal, float radius = 0f)
+            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             Vector3 dir = direction.normalized;
             var hits = new List<RaycastHit>();
@@ -135,7 +98,6 @@ namespace UnityEngine
             foreach (var c in Colliders(layerMask, queryTriggerInteraction))
             {
                 Bounds b = c.bounds;
-                b.size += Vector3.one * radius * 2f;
                 if (b.Contains(origin)) continue;
                 if (IntersectBox(origin, dir, b, out float dist, out Vector3 normal) && dist <= maxDistance)
                     hits.Add(new RaycastHit { point = origin + dir * dist, normal = normal, distance = dist, collider = c });

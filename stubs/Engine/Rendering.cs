@@ -28,15 +28,10 @@ namespace UnityEngine
     {
         private byte[] _rgba;
 
-        public TextureFormat format { get; }
-
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
             base.width = width;
             base.height = height;
-            format = textureFormat;
             _rgba = new byte[width * height * 4];
         }
 
@@ -56,14 +51,6 @@ namespace UnityEngine
                 return false;
             }
         }
-
-        public Color GetPixel(int x, int y)
-        {
-            int i = (y * width + x) * 4;
-            return new Color(_rgba[i] / 255f, _rgba[i + 1] / 255f, _rgba[i + 2] / 255f, _rgba[i + 3] / 255f);
-        }
-
-        public void Apply() { }
     }
 
     public class RenderTexture : Texture
@@ -107,10 +94,9 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
-            new Sprite { texture = texture, rect = rect, pivot = pivot, name = texture.name };
+            new Sprite { texture = texture, rect = rect, name = texture.name };
     }
 
     public class Shader : Object
@@ -133,17 +119,8 @@ namespace UnityEngine
     {
         public Shader shader { get; set; }
         public Color color { get; set; } = Color.white;
-        public Texture mainTexture { get; set; }
 
         public Material(Shader shader) { this.shader = shader; name = shader?.name ?? ""; }
-
-        public Material(Material source)
-        {
-            shader = source.shader;
-            color = source.color;
-            mainTexture = source.mainTexture;
-            name = source.name;
-        }
     }
 
     public class Renderer : Component
@@ -167,13 +144,6 @@ namespace UnityEngine
 
     public class ParticleSystemRenderer : Renderer { }
 
-    public static class Application
-    {
-        public static bool isPlaying => true;
-        public static string dataPath => AppContext.BaseDirectory;
-        public static string persistentDataPath => AppContext.BaseDirectory;
-    }
-
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public sealed class HeaderAttribute : Attribute
     {
@@ -187,10 +157,4 @@ namespace UnityEngine
         public readonly float min, max;
         public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
     }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class SerializeField : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class HideInInspector : Attribute { }
 }

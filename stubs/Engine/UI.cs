@@ -1,6 +1,6 @@
 /*
  * Stand-in for the engine's UI graphics: Graphic with a colour and a material, Image with a
- * sprite, Text with a string. Nothing is drawn.
+ * sprite. Nothing is drawn.
  */
 namespace UnityEngine.UI
 {
@@ -20,15 +20,6 @@ namespace UnityEngine.UI
 
     public class Image : Graphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-
         public Sprite sprite { get; set; }
-        public float fillAmount { get; set; } = 1f;
-        public Type type { get; set; }
-    }
-
-    public class Text : Graphic
-    {
-        public string text { get; set; } = "";
     }
 }

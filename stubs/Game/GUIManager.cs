@@ -82,16 +82,11 @@ public class StaminaBar : MonoBehaviour
 
     private void Update()
     {
-        // The shown afflictions fill the bar from its right end.
-        float x = fullBar.sizeDelta.x;
         foreach (BarAffliction bar in afflictions)
         {
             if (bar == null) continue;
             bar.ChangeAffliction(this);
             bar.UpdateAffliction(this);
-            if (!bar.gameObject.activeSelf || !(bar.transform is RectTransform rt)) continue;
-            x -= bar.width;
-            rt.anchoredPosition = new Vector2(x, 0f);
         }
     }
 }

@@ -20,7 +20,6 @@ public static class GameScene
     public static void Enter(string sceneName = "Level_1")
     {
         SceneManager.LoadScene(sceneName);
-        HelperFunctions.DefineLayers();
         foreach (string shader in Shaders) Shader.Load(shader);
 
         // Ground: a terrain box whose top is at y = 0.

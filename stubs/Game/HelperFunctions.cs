@@ -18,14 +18,6 @@ public static class HelperFunctions
     public const int MapLayer = 10;
     public const int CharacterLayer = 11;
 
-    // The game's named layers, as its project settings hold them.
-    public static void DefineLayers()
-    {
-        LayerMask.Define("Terrain", TerrainLayer);
-        LayerMask.Define("Map", MapLayer);
-        LayerMask.Define("Character", CharacterLayer);
-    }
-
     public static int GetMask(LayerType layerType)
     {
         switch (layerType)
@@ -40,16 +32,7 @@ public static class HelperFunctions
 
     public static RaycastHit LineCheck(Vector3 from, Vector3 to, LayerType layerType, float radius = 0f, QueryTriggerInteraction triggerInteraction = QueryTriggerInteraction.Ignore)
     {
-        RaycastHit hit;
-        if (radius > 0f)
-        {
-            Vector3 delta = to - from;
-            Physics.SphereCast(from, radius, delta.normalized, out hit, delta.magnitude, GetMask(layerType));
-        }
-        else
-        {
-            Physics.Linecast(from, to, out hit, GetMask(layerType), triggerInteraction);
-        }
+        Physics.Linecast(from, to, out RaycastHit hit, GetMask(layerType), triggerInteraction);
         return hit;
     }
 }

@@ -71,7 +71,6 @@ namespace Photon.Pun
         public static Player LocalPlayer { get; set; } = new Player(1, "Player 1");
         public static Player MasterClient { get; set; } = LocalPlayer;
         public static bool InRoom { get; set; }
-        public static bool OfflineMode { get; set; }
         public static bool IsMasterClient => MasterClient == LocalPlayer;
         public static IPunPrefabPool PrefabPool { get; set; } = new DefaultPool();
 
@@ -96,8 +95,6 @@ namespace Photon.Pun
             go.SetActive(true);
             return go;
         }
-
-        public static void Destroy(GameObject targetGo) => PrefabPool.Destroy(targetGo);
     }
 
     public class PhotonView : MonoBehaviour
@@ -115,8 +112,6 @@ namespace Photon.Pun
 
         public static PhotonView Find(int viewID) =>
             PhotonNetwork.Views.FirstOrDefault(v => v.ViewID == viewID && v.Client == PhotonNetwork.LocalPlayer);
-
-        public static PhotonView Get(Component component) => component.GetComponent<PhotonView>();
 
         public void RPC(string methodName, RpcTarget target, params object[] parameters)
         {
