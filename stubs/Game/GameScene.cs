@@ -12,7 +12,6 @@ public static class GameScene
 {
     public const ushort RopeID = 130;
     public const ushort BlowgunID = 131;
-    public const ushort StaminaTonicID = 140;
     public const ushort SpeedTonicID = 141;
 
     private static readonly string[] Shaders = { "W/Peak_Standard", "W/Character", "W/Peak_Guidebook", "UI/Procedural UI Image", "SmokeParticle" };
@@ -56,8 +55,6 @@ public static class GameScene
         ItemPrefab(db, 110, "Napberry");
         ItemPrefab(db, RopeID, "Anchor Rope", typeof(RopeTier));
         ItemPrefab(db, BlowgunID, "Blowgun", typeof(Action_RaycastDart));
-        ItemPrefab(db, StaminaTonicID, "Stamina Tonic", typeof(Action_ApplyAffliction))
-            .GetComponent<Action_ApplyAffliction>().affliction = new Affliction_InfiniteStamina { totalTime = 10f };
         ItemPrefab(db, SpeedTonicID, "Speed Tonic", typeof(Action_ApplyAffliction))
             .GetComponent<Action_ApplyAffliction>().affliction = new Affliction_FasterBoi { totalTime = 10f };
 
