@@ -20,7 +20,7 @@ public static partial class Play
         EngineLoop.Run(5f);
 
         foreach (BarAffliction bar in GUIManager.instance.bar.afflictions.Where(b => b.name.EndsWith("CustomBar")))
-            Console.WriteLine($"HUD bar {bar.name}: size {bar.size:F1}, shown {bar.gameObject.activeSelf}");
+            Console.WriteLine($"HUD bar {bar.name}: size {bar.size:F1}, drawn {((RectTransform)bar.transform).sizeDelta.x:F1}, shown {bar.gameObject.activeSelf}");
         Report(player);
     }
 

@@ -14,7 +14,7 @@ public static partial class Play
         Report(player);
     }
 
-    /// <summary>The player slides at 16 m/s for 8 s, then walks on, tries to jump and takes the chaos affliction.</summary>
+    /// <summary>The player slides at 16 m/s for 8 s, then walks on, tries to jump and takes the chaos affliction, then takes it again while invincible.</summary>
     public static void DizzinessOnControl()
     {
         Character player = Enter();
@@ -27,6 +27,9 @@ public static partial class Play
         player.refs.afflictions.AddAffliction(new Affliction_Chaos());
         Console.Write($"chaos: statuses {string.Join(" ", Array.ConvertAll(player.refs.afflictions.currentStatuses, s => s.ToString("F2")))}; ");
         Report(player);
+        player.data.isInvincible = true;
+        player.refs.afflictions.AddAffliction(new Affliction_Chaos());
+        Console.Write("invincible, chaos again: "); Report(player);
     }
 
     private static int Slide(Character player, float speed, float seconds)

@@ -29,7 +29,7 @@ public static partial class Play
         foreach ((string what, Action<Character> act) in steps)
         {
             act(player);
-            Console.Write($"{what}: recovery x{Read(player, "FatigueTracker", "currentRecoveryMultiplier"):F3}, bar {bar.size:F1} " +
+            Console.Write($"{what}: recovery x{Read(player, "FatigueTracker", "currentRecoveryMultiplier"):F3}, bar {bar.size:F1} drawn {((RectTransform)bar.transform).sizeDelta.x:F1} " +
                 $"shown {bar.gameObject.activeSelf}, statusSum {player.refs.afflictions.statusSum:F4}; ");
             Report(player);
         }

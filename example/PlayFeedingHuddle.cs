@@ -6,7 +6,7 @@ using UnityEngine;
 
 public static partial class Play
 {
-    /// <summary>Player 2 feeds the local player, then the local player feeds Player 2.</summary>
+    /// <summary>Player 2 feeds the local player, then the local player feeds Player 2 (dizzy 0.40), who has a copy on their own client too.</summary>
     public static void Feed()
     {
         Character player = Enter();
@@ -16,10 +16,15 @@ public static partial class Play
         EngineLoop.Run(0.6f);
         Console.Write("Fed by Player 2 -> "); Report(player);
 
+        Character friendsOwn = PhotonNetwork.Instantiate("Character", friend.transform.position, Quaternion.identity,
+            friend.photonView.Owner, friend.photonView.Owner, friend.photonView.ViewID).GetComponent<Character>();
+        foreach (Character c in new[] { friend, friendsOwn }) Set(c, "DizzinessTracker", "dizzinessValue", 0.4f);
         GameScene.SpawnItem(71, player.transform.position).Hold(player);
         GameUtils.instance.StartFeed(player.photonView.ViewID, friend.photonView.ViewID, 71, 0.5f);
         EngineLoop.Run(0.6f);
         Console.Write("Fed Player 2 -> "); Report(player);
+        Console.Write("  on Player 2's own client: "); Report(friendsOwn);
+        Console.Write("  this client's copy: "); Report(friend);
     }
 
     /// <summary>At night the cold local player stands 1 m from Player 2 for 3 s.</summary>

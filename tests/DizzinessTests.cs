@@ -192,7 +192,7 @@ namespace coopPlus.Tests
         }
 
         [Fact]
-        public void ChaosClearsBothThenRerollsThemIntoTheRoomLeftAndPushesTheStatuses()
+        public void ChaosClearsBothThenRerollsThemIntoTheRoomLeftUnlessInvincibleAndPushesTheStatuses()
         {
             Character p = Host.EnterLevel();
             Character copy = Host.CopyOnOtherClient(p);
@@ -207,6 +207,11 @@ namespace coopPlus.Tests
             Assert.InRange(fatigue.fatigueValue, 0.011f, 0.5f * (room - d));
             Assert.Equal(p.refs.afflictions.currentStatuses, copy.refs.afflictions.currentStatuses);
             Assert.Equal(400f * d, DizzinessBarInjector.injectedBar.size, 3);
+
+            // An invincible player's chaos clears both and rolls nothing back in.
+            p.data.isInvincible = true;
+            p.refs.afflictions.AddAffliction(new Affliction_Chaos());
+            Assert.Equal((0f, 0f), (Dizzy(p).dizzinessValue, fatigue.fatigueValue));
         }
     }
 }

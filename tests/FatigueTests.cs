@@ -204,7 +204,7 @@ namespace coopPlus.Tests
         }
 
         [Fact]
-        public void FatigueBarIsAnOrangeCrabCloneSizedFromFatigue()
+        public void FatigueBarIsAnOrangeCrabCloneSizedAndDrawnFromFatigue()
         {
             Character p = Host.EnterLevel();
             StaminaBar hud = GUIManager.instance.bar;
@@ -229,6 +229,8 @@ namespace coopPlus.Tests
             Sprint(p, 4f);
             Assert.Equal(400f, hud.fullBar.sizeDelta.x);
             Assert.Equal(400f * Fatigue(p), bar.size, 0.05f);
+            EngineLoop.Run(1f);
+            Assert.Equal(bar.size, ((RectTransform)bar.transform).sizeDelta.x, 0.5f);
         }
     }
 }

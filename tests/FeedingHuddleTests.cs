@@ -25,11 +25,16 @@ namespace coopPlus.Tests
             Assert.Equal(0.05f * 1.26f, player.data.extraStamina, 4);
             Assert.Equal(0f, friend.data.extraStamina);
 
+            // Fed by this player, the friend is paid and healed on the friend's own client only.
+            Character friendsOwn = Host.CopyOnOtherClient(friend);
+            friend.GetComponent<DizzinessTracker>().dizzinessValue = friendsOwn.GetComponent<DizzinessTracker>().dizzinessValue = 0.4f;
             WithItem(player);
             GameUtils.instance.StartFeed(Id(player), Id(friend), 71, 0.5f);
             EngineLoop.Run(0.6f);
             Assert.Equal(0.063f + 0.025f, player.data.extraStamina, 4);
-            Assert.Equal(0f, friend.data.extraStamina);
+            Assert.Equal(0.063f, friendsOwn.data.extraStamina, 4);
+            Assert.Equal(0.15f, friendsOwn.GetComponent<DizzinessTracker>().dizzinessValue, 3);
+            Assert.Equal((0f, 0.4f), (friend.data.extraStamina, friend.GetComponent<DizzinessTracker>().dizzinessValue));
             Assert.Empty(GameUtils.instance.feedData);
         }
 

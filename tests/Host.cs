@@ -31,10 +31,10 @@ namespace coopPlus.Tests
         public static Character SpawnOther(Vector3 position) =>
             PhotonNetwork.Instantiate("Character", position, Quaternion.identity, OtherPlayer, PhotonNetwork.LocalPlayer).GetComponent<Character>();
 
-        /// <summary>The other player's client's copy of this client's character.</summary>
+        /// <summary>The other player's client's copy of a character here.</summary>
         public static Character CopyOnOtherClient(Character character) =>
             PhotonNetwork.Instantiate("Character", character.transform.position, Quaternion.identity,
-                PhotonNetwork.LocalPlayer, OtherPlayer, character.photonView.ViewID).GetComponent<Character>();
+                character.photonView.Owner, OtherPlayer, character.photonView.ViewID).GetComponent<Character>();
 
         /// <summary>A fresh level with the player's settings at their defaults; returns the local player.</summary>
         public static Character EnterLevel(string sceneName = "Level_1")

@@ -233,7 +233,6 @@ namespace coopPlus.Tests
             Character player = Host.EnterLevel();
             Character pal = Host.SpawnOther(new Vector3(1f, 0f, 0f));
             Wear(player);
-            Wear(pal);
 
             InHand(24, pal);
             GameUtils.instance.StartFeed(pal.photonView.ViewID, player.photonView.ViewID, 24, 0.5f);
@@ -242,12 +241,6 @@ namespace coopPlus.Tests
             Assert.InRange(F(player).fatigueValue, 0.2f, 0.25f);
             Assert.InRange(F(player)._staminaUsedInWindow, 1.5f, 1.8f);
             Assert.Equal(0.20f, D(player).dizzinessValue, 3);
-
-            // Fed by this player, the other player's copy here stays as it is.
-            InHand(71, player);
-            GameUtils.instance.StartFeed(player.photonView.ViewID, pal.photonView.ViewID, 71, 0.5f);
-            EngineLoop.Run(0.6f);
-            Assert.Equal(0.4f, D(pal).dizzinessValue, 3);
         }
     }
 }

@@ -232,7 +232,8 @@ public class Character : MonoBehaviourPun
         if (view == null)
             return;
         Item item = view.GetComponent<Item>();
-        if (item != null)
+        // The item is eaten once, on this client, where Consume finds the eater among its copies.
+        if (item != null && photonView.Client == PhotonNetwork.LocalPlayer)
             item.Consume(photonView.ViewID);
     }
 }

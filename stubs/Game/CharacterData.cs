@@ -25,6 +25,7 @@ public class CharacterData : MonoBehaviour
     public bool passedOut;
     public bool fullyPassedOut;
     public bool dead;
+    public bool isInvincible;
     public bool isSkeleton { get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
 
     public Vector2 lookValues;

@@ -1,6 +1,6 @@
 /* Stand-in for the game's HUD: the GUIManager builds the stamina bar as its prefab holds it, with
    one affliction bar per status (each with a Fill and an Icon image). Every frame each bar is
-   sized from the observed character's status of its type. */
+   sized from the observed character's status of its type, eased, and drawn at its width. */
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -87,6 +87,7 @@ public class StaminaBar : MonoBehaviour
             if (bar == null) continue;
             bar.ChangeAffliction(this);
             bar.UpdateAffliction(this);
+            if (bar.transform is RectTransform rt) rt.sizeDelta = new Vector2(bar.width, rt.sizeDelta.y);
         }
     }
 }
@@ -113,6 +114,5 @@ public class BarAffliction : MonoBehaviour
     public void UpdateAffliction(StaminaBar bar)
     {
         width = Mathf.Lerp(width, size, Mathf.Min(Time.deltaTime * 10f, 1f));
-        if (transform is RectTransform rt) rt.sizeDelta = new Vector2(width, rt.sizeDelta.y);
     }
 }

@@ -2,6 +2,7 @@
    feeds the item in hand to another (the receiver). IDs are the characters' photon view IDs. */
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
+using Photon.Pun;
 using UnityEngine;
 
 public class FeedData
@@ -58,7 +59,7 @@ public class GameUtils : MonoBehaviour
             if (item != null)
             {
                 item.FinishCastSecondary();
-                if (Character.GetCharacterWithPhotonID(d.receiverID, out Character receiver)) receiver.GetFedItemRPC(item.photonView.ViewID);
+                if (Character.GetCharacterWithPhotonID(d.receiverID, out Character receiver)) receiver.photonView.RPC("GetFedItemRPC", RpcTarget.All, item.photonView.ViewID);
             }
             EndFeed(d.giverID);
         }
