@@ -32,17 +32,27 @@ public static partial class Play
         }
     }
 
-    /// <summary>The player lets go of the wall and grabs it again 0.2 s later, five times; then is knocked off and grabs at once looking 30 degrees up.</summary>
+    /// <summary>The player lets go of the wall and grabs it again 0.2 s later, five times; then is knocked off, grabs at once looking
+    /// 30 degrees up, climbs 2 s and is knocked off again. Then the same in a fresh level with two re-grabs and the grab looking down.</summary>
     public static void ReGrab()
     {
-        Character player = Enter();
-        Console.WriteLine($"climbing costs {player.refs.climbing.minStaminaUsage} to {player.refs.climbing.maxStaminaUsage} stamina a second");
-        player.photonView.RPC("StartClimbRpc", RpcTarget.All, Vector3.zero, Vector3.back);
-        for (int i = 0; i < 6; i++)
+        foreach (var (reGrabs, pitch) in new[] { (5, 30f), (2, -80f) })
         {
-            if (i < 5) { player.input.usePrimaryWasReleased = true; EngineLoop.Run(0.2f); }
-            else { player.photonView.RPC("StopClimbingRpc", RpcTarget.All, 0f); player.data.lookValues = new Vector2(0f, 30f); }
+            Character player = Enter();
+            Console.WriteLine($"climbing costs {player.refs.climbing.minStaminaUsage} to {player.refs.climbing.maxStaminaUsage} stamina a second");
             player.photonView.RPC("StartClimbRpc", RpcTarget.All, Vector3.zero, Vector3.back);
+            for (int i = 0; i <= reGrabs; i++)
+            {
+                if (i < reGrabs) { player.input.usePrimaryWasReleased = true; EngineLoop.Run(0.2f); }
+                else { player.photonView.RPC("StopClimbingRpc", RpcTarget.All, 0f); player.data.lookValues = new Vector2(0f, pitch); }
+                player.photonView.RPC("StartClimbRpc", RpcTarget.All, Vector3.zero, Vector3.back);
+                Report(player);
+            }
+            player.input.movementInput = Vector2.up;
+            EngineLoop.Run(2f);
+            float before = player.data.currentStamina;
+            player.photonView.RPC("StopClimbingRpc", RpcTarget.All, 0f);
+            Console.Write($"climbed 2 s, knocked off: refund {player.data.currentStamina - before:F4}; ");
             Report(player);
         }
     }

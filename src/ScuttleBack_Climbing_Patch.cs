@@ -124,6 +124,12 @@ namespace coopPlus
                     return;
                 }
 
+                if (tracker.ConsecutiveReGrabs > 0)
+                {
+                    LogDebug("RE-GRAB CHAIN RESET: Previous stop was " + lastReason);
+                    tracker.Reset();
+                }
+
                 // A quick grab after a stop that was neither MOUSE1 nor legitimate is marked
                 // forced; the stop patch reads this flag when deciding the final refund.
                 tracker.CurrentClimbIsForcedReGrab = true;
@@ -163,12 +169,6 @@ namespace coopPlus
                         if (ScuttleConsts.DebugMode)
                             LogDebug("IMMEDIATE COMPENSATION SKIPPED: Rate limit exceeded");
                     }
-                }
-
-                if (tracker.ConsecutiveReGrabs > 0)
-                {
-                    LogDebug("RE-GRAB CHAIN RESET: Previous stop was " + lastReason);
-                    tracker.Reset();
                 }
             }
             else

@@ -197,6 +197,26 @@ namespace coopPlus.Tests
             Assert.Equal(0f, ForcedReGrab(player, 30f));
         }
 
+        [Fact]
+        public void AForcedReGrabAfterAReGrabChainKeepsItsFinalRefund()
+        {
+            float FinalRefund(bool chain)
+            {
+                Character player = Host.EnterLevel();
+                Grab(player);
+                if (chain) Assert.Equal(0.15f, ReGrab(player) + ReGrab(player), 3);
+                ForcedReGrab(player, -80f);
+                player.input.movementInput = Vector2.up;
+                EngineLoop.Run(2f);
+                float before = player.data.currentStamina;
+                player.photonView.RPC("StopClimbingRpc", RpcTarget.All, 0f); // knocked off again
+                return player.data.currentStamina - before;
+            }
+
+            Assert.Equal(0.2584f, FinalRefund(false), 4);
+            Assert.Equal(0.2584f, FinalRefund(true), 4);
+        }
+
         [Theory]
         [InlineData(1f, 0.3f, -5f, 0, 0.152f)]
         [InlineData(1f, 0.3f, 30f, 0, 0.05225f)]
