@@ -1,7 +1,5 @@
 /* Job 9: a worn-out player heals by each item's act: eaten, fed, a blast, a dart or a lit lantern. */
 using System;
-using Photon.Pun;
-using Photon.Realtime;
 using UnityEngine;
 
 public static partial class Play
@@ -9,8 +7,7 @@ public static partial class Play
     // Before each act the player is worn (fatigue 0.4, dizziness 0.4 or as given, exertion 3); prints what is left.
     public static void HealingItems()
     {
-        Character player = Enter(), pal = PhotonNetwork.Instantiate("Character", new Vector3(0f, 0f, -5f), Quaternion.identity,
-            new Player(2, "Player 2"), PhotonNetwork.LocalPlayer).GetComponent<Character>();
+        Character player = Enter(), pal = Friend(new Vector3(0f, 0f, -5f));
         Item Held(ushort id, Character c) { Item item = GameScene.SpawnItem(id, c.transform.position); item.Hold(c); return item; }
         void Eat(ushort id, Character c) => Held(id, c).Consume(c.photonView.ViewID);
         void Act(string act, Action doIt, float dizziness = 0.4f)
