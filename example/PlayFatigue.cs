@@ -1,5 +1,6 @@
 /* The fatigue plays: sprinting tires the player (HUD bar, statuses) and rest lets it recover; a speed
- * tonic holds fatigue at 0 and gives it back, turning skeleton clears it; playing dead speeds recovery. */
+ * tonic holds fatigue at 0 and gives it back (a second one keeps what the first held), turning
+ * skeleton clears it; playing dead speeds recovery. */
 using System;
 using System.Linq;
 using UnityEngine;
@@ -11,7 +12,14 @@ public static partial class Play
 
     public static void FatigueSpeedTonic() => Tell(Enter(), ("sprinted 5 s", p => SprintFor(p, 5f)),
         ("drank a speed tonic (10 s), sprinted 4 s", p => { GameScene.SpawnItem(GameScene.SpeedTonicID, Vector3.zero).Consume(p.photonView.ViewID); SprintFor(p, 4f); }),
-        ("6.1 s later", p => EngineLoop.Run(6.1f)), ("turned skeleton", p => p.data.isSkeleton = true));
+        ("6.1 s later", p => EngineLoop.Run(6.1f)),
+        ("drank a tonic, another 2 s later, 8.1 s on", p =>
+        {
+            GameScene.SpawnItem(GameScene.SpeedTonicID, Vector3.zero).Consume(p.photonView.ViewID);
+            EngineLoop.Run(2f);
+            GameScene.SpawnItem(GameScene.SpeedTonicID, Vector3.zero).Consume(p.photonView.ViewID);
+            EngineLoop.Run(8.1f);
+        }), ("turned skeleton", p => p.data.isSkeleton = true));
 
     public static void FatiguePlayDead() => Tell(Enter(), ("sprinted 5 s, rested 1 s", p => { SprintFor(p, 5f); EngineLoop.Run(1f); }),
         ("chose play dead on the emote wheel, 1 s on", p =>

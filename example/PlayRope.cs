@@ -19,8 +19,14 @@ public static partial class Play
         RopeTier rope = item.GetComponent<RopeTier>();
         object Field(string name) => typeof(RopeTier).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(rope);
 
-        string CameraAfterFrame() { EngineLoop.Step(); return cam.position.y.ToString("F2"); }
-        Console.WriteLine($"Camera y: {CameraAfterFrame()} on the first frame held, {CameraAfterFrame()} on the next; ranges {rope.maxAnchorDistance}/{rope.maxAnchorGhostDistance}");
+        float seen = 0f;
+        System.Collections.IEnumerator Watch()
+        {
+            while (true) { seen = cam.position.y; yield return null; }
+        }
+        player.StartCoroutine(Watch());
+        string CameraInFrame() { EngineLoop.Step(); return $"{seen:F2} in the frame, {cam.position.y:F2} after"; }
+        Console.WriteLine($"Camera y: {CameraInFrame()} on the first frame held; {CameraInFrame()} on the next; {CameraInFrame()} on the third; ranges {rope.maxAnchorDistance}/{rope.maxAnchorGhostDistance}");
         foreach (float ahead in new[] { 1.9f, 2.05f })
         {
             cam.rotation = Quaternion.LookRotation(new Vector3(ahead, -1.37f, 0f));

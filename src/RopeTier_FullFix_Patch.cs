@@ -207,9 +207,9 @@ namespace coopPlus
         // Restore camera position at the end of the frame
         private static System.Collections.IEnumerator RestoreCameraPosition(Vector3 originalPos)
         {
-            // yield return null resumes on a later frame, so the camera keeps the overridden
-            // height for the rest of this frame.
-            yield return null;
+            // WaitForEndOfFrame resumes once this frame is done, so the camera keeps the
+            // overridden height for the rest of this frame and is back before the next prefix.
+            yield return new WaitForEndOfFrame();
             // Checked again because the camera may be gone when the coroutine resumes.
             if (MainCamera.instance != null)
             {

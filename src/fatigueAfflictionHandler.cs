@@ -16,8 +16,8 @@ namespace coopPlus
     public static class FatigueAfflictionHandler
     {
         /// <summary>
-        /// The key is the Photon view ID. A second FasterBoi apply before removal overwrites the
-        /// entry, saving the fatigue value in effect at that moment.
+        /// The key is the Photon view ID. A second FasterBoi apply before removal keeps the first
+        /// entry, so the fatigue saved before the first boost is what returns.
         /// </summary>
         private static Dictionary<int, AfflictionData> activeAfflictions = new Dictionary<int, AfflictionData>();
 
@@ -53,7 +53,7 @@ namespace coopPlus
                     fatigueBlocked = true
                 };
 
-                activeAfflictions[viewID] = data;
+                activeAfflictions.TryAdd(viewID, data);
                 // Fatigue reads 0 for the whole boost; the saved value returns on removal.
                 tracker.fatigueValue = 0f;
         }

@@ -156,6 +156,14 @@ namespace coopPlus.Tests
 
             EngineLoop.Run(0.2f);
             Assert.Equal(held, Fatigue(p), 3e-4);
+
+            // A second tonic while the first still runs keeps what the first saved.
+            held = Fatigue(p);
+            GameScene.SpawnItem(GameScene.SpeedTonicID, Vector3.zero).Consume(p.photonView.ViewID);
+            EngineLoop.Run(2f);
+            GameScene.SpawnItem(GameScene.SpeedTonicID, Vector3.zero).Consume(p.photonView.ViewID);
+            EngineLoop.Run(8.1f);
+            Assert.Equal(held, Fatigue(p), 3e-4);
         }
 
         [Fact]

@@ -62,19 +62,27 @@ namespace coopPlus.Tests
         [InlineData(10f, HelperFunctions.TerrainLayer, 11.37f)] // terrain under the holder
         [InlineData(10f, HelperFunctions.DefaultLayer, 11.37f)] // other ground: the plain raycast
         [InlineData(6.9f, HelperFunctions.TerrainLayer, 11.47f)] // nothing within 3: 0.8 under the center
-        public void CameraIsPinnedAboveTheGroundPointForOneFrame(float groundTop, int layer, float cameraY)
+        public void CameraIsPinnedAboveTheGroundPointWithinEachFrame(float groundTop, int layer, float cameraY)
         {
             Character player = EnterOnGround(groundTop, layer);
-            MainCamera.instance.transform.position = new Vector3(0.3f, 11.6f, -0.2f);
+            Transform camera = MainCamera.instance.transform;
+            camera.position = new Vector3(0.3f, 11.6f, -0.2f);
+            Vector3 seen = Vector3.zero;
+            System.Collections.IEnumerator Watch()
+            {
+                while (true) { seen = camera.position; yield return null; }
+            }
+            player.StartCoroutine(Watch());
             PickUpRope(player);
 
-            EngineLoop.Step();
-            Assert.Equal(0.3f, MainCamera.instance.transform.position.x, 4);
-            Assert.Equal(cameraY, MainCamera.instance.transform.position.y, 4);
-            Assert.Equal(-0.2f, MainCamera.instance.transform.position.z, 4);
-
-            EngineLoop.Step();
-            Assert.Equal(11.6f, MainCamera.instance.transform.position.y, 4);
+            // Seen after the rope's Update, and back where it was once each frame is done.
+            for (int frame = 0; frame < 3; frame++)
+            {
+                EngineLoop.Step();
+                Assert.Equal(cameraY, seen.y, 4);
+                Assert.Equal((0.3f, -0.2f), (seen.x, seen.z));
+                Assert.Equal(new Vector3(0.3f, 11.6f, -0.2f), camera.position);
+            }
         }
 
         [Fact]

@@ -27,6 +27,8 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
+    public sealed class WaitForEndOfFrame : YieldInstruction { }
+
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
@@ -55,7 +57,7 @@ namespace UnityEngine
             for (int i = 0; i < frames; i++) Step(dt);
         }
 
-        /// <summary>Advances one frame: Start, FixedUpdate, Update, coroutines, LateUpdate, then pending destroys.</summary>
+        /// <summary>Advances one frame: Start, FixedUpdate, Update, coroutines, LateUpdate, coroutines waiting for the end of the frame, then pending destroys.</summary>
         public static void Step(float dt = 1f / 60f)
         {
             Time.frameCount++;
@@ -72,9 +74,10 @@ namespace UnityEngine
             foreach (var msg in new[] { "FixedUpdate", "Update" })
                 foreach (var b in behaviours)
                     if (IsLive(b)) Send(b, msg);
-            foreach (var co in _coroutines.ToList()) Resume(co);
+            foreach (var co in _coroutines.ToList()) Resume(co, false);
             foreach (var b in behaviours)
                 if (IsLive(b)) Send(b, "LateUpdate");
+            foreach (var co in _coroutines.ToList()) Resume(co, true);
 
             foreach (var (obj, at) in _pendingDestroy.ToList())
             {
@@ -204,9 +207,9 @@ namespace UnityEngine
             foreach (var co in _coroutines.Where(c => c.owner == (object)owner).ToList()) StopCoroutine(co);
         }
 
-        private static void Resume(Coroutine co)
+        private static void Resume(Coroutine co, bool endOfFrame)
         {
-            if (co.done || co.lastFrame == Time.frameCount) return;
+            if (co.done || (co.waitingOn is WaitForEndOfFrame) != endOfFrame || (!endOfFrame && co.lastFrame == Time.frameCount)) return;
             if (Object.IsNull(co.owner) || !co.owner.gameObject.activeInHierarchy)
             {
                 StopCoroutine(co);
