@@ -58,8 +58,7 @@ namespace coopPlus
 
                 // Clone the BarAffliction GameObject
                 GameObject barGo = Object.Instantiate(afflTemplate.gameObject, afflTemplate.transform.parent);
-                // This name matches FatigueConsts.CUSTOM_BAR_NAME.
-                barGo.name = "FatigueCustomBar";
+                barGo.name = FatigueConsts.CUSTOM_BAR_NAME;
 
             BarAffliction barComp = barGo.GetComponent<BarAffliction>();
             if (barComp == null)

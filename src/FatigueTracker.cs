@@ -236,7 +236,6 @@ public class FatigueTracker : MonoBehaviour
     /// </summary>
     private void UpdateZeroStaminaPenalty()
     {
-        const float zeroStaminaFatigue = 0.025f;
         bool isZeroStamina = IsTrulyOutOfStamina();
         if (!isZeroStamina) return;
         bool isRealExertion = character.data.sinceUseStamina <= 1.0f;
@@ -244,11 +243,11 @@ public class FatigueTracker : MonoBehaviour
         bool isGroundedStamina = character.data.lastFrameTotalStamina <= 0.005f;
         if (!IsImmuneToStaminaDrainFatigue() && isRealExertion && isBlockedByStun && isGroundedStamina)
         {
-            if (Time.time - _lastZeroStaminaFatigueTime < 2f) return;
+            if (Time.time - _lastZeroStaminaFatigueTime < FatigueConsts.ZERO_STAMINA_FATIGUE_INTERVAL) return;
             _lastZeroStaminaFatigueTime = Time.time;
-            fatigueValue = Mathf.Min(1f, fatigueValue + zeroStaminaFatigue);
+            fatigueValue = Mathf.Min(1f, fatigueValue + FatigueConsts.ZERO_STAMINA_FATIGUE);
             if (FatigueConsts.DebugMode)
-                FatigueConsts.Logger?.LogInfo($"[coopPlus/Fatigue] ZERO_STAMINA_FATIGUE fired: +{zeroStaminaFatigue:F3} fatigue (now {fatigueValue:F3})");
+                FatigueConsts.Logger?.LogInfo($"[coopPlus/Fatigue] ZERO_STAMINA_FATIGUE fired: +{FatigueConsts.ZERO_STAMINA_FATIGUE:F3} fatigue (now {fatigueValue:F3})");
         }
     }
 
@@ -343,8 +342,8 @@ public class FatigueTracker : MonoBehaviour
         if (!fatigueBlocked)
         {
             float consumptionRate = Mathf.Lerp(
-                0.0125f,
-                0.125f,
+                FatigueConsts.BASE_EXERTION_RATE,
+                FatigueConsts.MAX_EXERTION_RATE,
                 CurrentExertionLevel
             );
 
@@ -369,7 +368,7 @@ public class FatigueTracker : MonoBehaviour
     {
         get
         {
-            float baseScore = Mathf.Clamp01(_staminaUsedInWindow / 12f);
+            float baseScore = Mathf.Clamp01(_staminaUsedInWindow / FatigueConsts.MAX_STAMINA_FOR_EXERTION);
             float rateScore = Mathf.Clamp01((_staminaUsageRate - 0.25f) / 0.9f) * 0.6f;
             return Mathf.Min(1f, baseScore + rateScore);
         }
@@ -379,7 +378,7 @@ public class FatigueTracker : MonoBehaviour
     {
         if (amount <= 0) return;
         // Example: +0.5 bonus stamina removes about 0.6 from the running total, floored at 0.
-        float addedExertion = amount * 1.197f;
+        float addedExertion = amount * FatigueConsts.EXTRA_STAMINA_EXERTION_RELIEF_RATIO;
         _staminaUsedInWindow = Mathf.Max(0f, _staminaUsedInWindow - addedExertion);
     }
 
@@ -415,8 +414,7 @@ public class FatigueTracker : MonoBehaviour
 
         if (timeSinceLastUse > 0.5f)
         {
-            float decayPerSec = 0.046153847f;
-            float decay = Time.deltaTime * decayPerSec;
+            float decay = Time.deltaTime * (FatigueConsts.MAX_STAMINA_FOR_EXERTION / FatigueConsts.EXERTION_WINDOW_SECONDS);
             _staminaUsedInWindow = Mathf.Max(0f, _staminaUsedInWindow - decay);
         }
 
@@ -461,7 +459,7 @@ public class FatigueTracker : MonoBehaviour
         mult = Mathf.Clamp(mult, 0f, 1f);
 
         if (IsPlayingDead && !float.IsNaN(mult))
-            mult *= 1.66f;
+            mult *= FatigueConsts.PLAY_DEAD_RECOVERY_MULTIPLIER;
 
         if (float.IsNaN(mult) || float.IsInfinity(mult)) mult = 1f;
 
@@ -505,14 +503,13 @@ public class FatigueTracker : MonoBehaviour
         {
             // At a multiplier of 1, a full bar takes 625 s to clear; at the play-dead peak of
             // 1.66, it takes about 376 s.
-            float maxFatigueDrain = 0.0016f;
-            float baseRecovery = maxFatigueDrain * recoveryMultiplier;
+            float baseRecovery = FatigueConsts.BASE_RECOVERY_RATE * recoveryMultiplier;
 
             if (character.data.passedOut || character.data.fullyPassedOut)
             {
                 // While passed out, recovery is at least the full 0.0016 per second, whatever the
                 // multiplier.
-                baseRecovery = Mathf.Max(baseRecovery, maxFatigueDrain);
+                baseRecovery = Mathf.Max(baseRecovery, FatigueConsts.BASE_RECOVERY_RATE);
             }
 
             if (baseRecovery > 0f)

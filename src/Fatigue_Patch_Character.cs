@@ -30,12 +30,12 @@ internal static class Character_AddExtraStamina_Patch
         tracker.OnExtraStaminaGained(add);
 
         // Example: +0.5 bonus stamina removes 0.091 fatigue, floored at 0.
-        float fatigueReduction = add * 0.182f;
+        float fatigueReduction = add * FatigueConsts.EXTRA_STAMINA_FATIGUE_REDUCTION_RATIO;
         tracker.fatigueValue = Mathf.Max(0f, tracker.fatigueValue - fatigueReduction);
 
         if (FatigueConsts.DebugMode)
             FatigueConsts.Logger?.LogInfo($"[coopPlus/Fatigue] Bonus stamina: +{add:F3} → " +
-                $"-{fatigueReduction:F3} fatigue, exertion window -{add * 0.182f:F3}");
+                $"-{fatigueReduction:F3} fatigue, exertion window -{add * FatigueConsts.EXTRA_STAMINA_FATIGUE_REDUCTION_RATIO:F3}");
     }
 }
 
