@@ -19,7 +19,7 @@ namespace coopPlus
         /// </summary>
         private static readonly HashSet<ushort> InstantItems = new HashSet<ushort>
         {
-            24,
+            CureAllConsts.ITEM_ID,
             71,
             101,
             27,
@@ -60,10 +60,10 @@ namespace coopPlus
         {
             switch (itemID)
             {
-                case 24:   return 0.20f;
-                case 71:   return 0.25f;
-                case 101:  return 0.35f;
-                case 27:   return 0.25f;
+                case CureAllConsts.ITEM_ID: return DizzinessConsts.CURE_ALL_REDUCTION;
+                case 71:   return DizzinessConsts.SPORTS_DRINK_REDUCTION;
+                case 101:  return DizzinessConsts.ALOE_VERA_REDUCTION;
+                case 27:   return DizzinessConsts.ENERGY_DRINK_REDUCTION;
                 default:   return 0f;
             }
         }
@@ -79,15 +79,15 @@ namespace coopPlus
             
             if (DizzinessConsts.DebugMode)
                 DizzinessConsts.Logger?.LogInfo($"[coopPlus/Dizziness] MedicinalRoot DoT on {target.characterName} " +
-                                                $"for {30f:F1}s");
+                                                $"for {DizzinessConsts.MEDICINAL_ROOT_DURATION_SECONDS:F1}s");
         }
 
         private static IEnumerator MedicinalRootRoutine(Character target)
         {
-            const float duration = 30f;
+            const float duration = DizzinessConsts.MEDICINAL_ROOT_DURATION_SECONDS;
             // The rate is 0.75 / 30 = 0.025 per second. Each frame removes rate times deltaTime,
             // so a 0.016 s frame removes 0.0004.
-            float perSecond = 0.75f / duration;     // ~0.025 per second
+            float perSecond = DizzinessConsts.MEDICINAL_ROOT_TOTAL_REDUCTION / duration;     // ~0.025 per second
             float elapsed = 0f;
 
             // The last frame can carry elapsed past 30, so the total removed can exceed 0.75 by up

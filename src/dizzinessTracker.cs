@@ -72,7 +72,7 @@ namespace coopPlus
         /// Resting means not climbing and moving slower than 7, the same speed at which gain
         /// begins. With no Rigidbody the character never counts as resting.
         /// </summary>
-        public bool IsResting => !isClimbing && PlayerRb != null && PlayerRb.linearVelocity.magnitude < 7f;
+        public bool IsResting => !isClimbing && PlayerRb != null && PlayerRb.linearVelocity.magnitude < DizzinessConsts.SPEED_THRESHOLD;
 
         /// <summary>
         /// A static lookup that shares the tracker's cached Rigidbody, so the child search runs
@@ -215,9 +215,9 @@ namespace coopPlus
             {
                 restTimer += Time.deltaTime;
                 // The rest timer stops at 7 s, the threshold recovery checks for.
-                if (restTimer >= 7f)
+                if (restTimer >= DizzinessConsts.REST_REQUIRED)
                 {
-                    restTimer = 7f;
+                    restTimer = DizzinessConsts.REST_REQUIRED;
                 }
             }
             else
@@ -236,7 +236,7 @@ namespace coopPlus
                 Vector3 velocity = rb.linearVelocity;
                 float speed = velocity.magnitude;
 
-                if (speed > 7f)
+                if (speed > DizzinessConsts.SPEED_THRESHOLD)
                 {
                     sustainedVelocityTimer += Time.deltaTime;
                     lastHighVelocityTime = Time.time;
@@ -251,18 +251,17 @@ namespace coopPlus
                 // Gain needs 0.25 s of net time above 7 and is blocked for invincible,
                 // effigy-protected or living skeleton characters.
                 if (!IsInvincible() && !IsSkeleton() &&
-                    speed > 7f && sustainedVelocityTimer >= 0.25f)
+                    speed > DizzinessConsts.SPEED_THRESHOLD && sustainedVelocityTimer >= DizzinessConsts.SUSTAINED_VELOCITY_DELAY)
                 {
                     float gainMult = DizzinessConsts.GetGainMultiplier();
-                    float speedOver7 = speed - 7f;
+                    float speedOverThreshold = speed - DizzinessConsts.SPEED_THRESHOLD;
                     // The gain is quadratic in the speed above 7. At speed 12 with multiplier 1, 5
                     // × 5 × 0.0012 gives 0.03 per second.
-                    float gainRate = speedOver7 * speedOver7 * 0.0012f * gainMult;
+                    float gainRate = speedOverThreshold * speedOverThreshold * DizzinessConsts.DIZZINESS_GAIN_BASE * gainMult;
 
-                    float maxSafeRate = 0.2f; 
                     // With multiplier 1, the 0.2 per second cap is reached at about speed 19.9,
                     // since sqrt(0.2 / 0.0012) ≈ 12.9 above 7.
-                    float capped = Mathf.Min(gainRate, maxSafeRate);
+                    float capped = Mathf.Min(gainRate, DizzinessConsts.MAX_DIZZINESS_GAIN_PER_SECOND);
 
                     // Diminishing gain: the factor falls from 1 at zero dizziness to 0.1 at 0.8,
                     // and stays at 0.1 above that because Lerp clamps t. At 0.4 the factor is
@@ -279,12 +278,10 @@ namespace coopPlus
                 }
 
                 // Rest recovery
-                if (!IsSkeleton() && ((IsResting && restTimer >= 7f) || character.data.fullyPassedOut))
+                if (!IsSkeleton() && ((IsResting && restTimer >= DizzinessConsts.REST_REQUIRED) || character.data.fullyPassedOut))
                 {
-                    // Recovery uses SYNC_VALUE_THRESHOLD as its rate, 0.025 per second, so full
-                    // dizziness takes 40 s to clear. Changing that constant changes both the sync
-                    // threshold and recovery.
-                    dizzinessValue = Mathf.Max(0f, dizzinessValue - SYNC_VALUE_THRESHOLD * Time.deltaTime);
+                    // Recovery runs at 0.025 per second, so full dizziness takes 40 s to clear.
+                    dizzinessValue = Mathf.Max(0f, dizzinessValue - DizzinessConsts.RECOVERY_PER_SEC * Time.deltaTime);
                 }
             }
         }
