@@ -142,7 +142,7 @@ internal static class CureAll_AOE_Explode_Patch
             // blast and the target's center.
             if (__instance.requireLineOfSigh && (bool)HelperFunctions.LineCheck(__instance.transform.position, target.Center, HelperFunctions.LayerType.TerrainMap).transform) continue;
 
-            float fatigueReduction = 0.10f * factor;
+            float fatigueReduction = CureAllConsts.AOE_FATIGUE_REDUCTION_BASE * factor;
 
             var rpcReceiver = target.GetComponent<FatigueRpcReceiver>();
             if (rpcReceiver != null)
@@ -165,14 +165,11 @@ internal static class CureAll_ReduceUses_RunAction_Patch
     [HarmonyPostfix]
     private static void Postfix(Action_ReduceUses __instance)
     {
-        const float fatigueReduction = 0.15f;
-        const float exertionReduction = 1.2f;
-
         if (itemField == null)
             itemField = typeof(ItemActionBase).GetField("item", BindingFlags.NonPublic | BindingFlags.Instance);
 
         Item item = itemField?.GetValue(__instance) as Item;
-        if (item == null || item.itemID != 24) return;
+        if (item == null || item.itemID != CureAllConsts.ITEM_ID) return;
 
         if (characterProperty == null && characterField == null)
         {
@@ -194,15 +191,15 @@ internal static class CureAll_ReduceUses_RunAction_Patch
         FatigueTracker tracker = character.GetComponent<FatigueTracker>();
         if (tracker == null) return;
 
-        tracker.fatigueValue             = Mathf.Max(0f, tracker.fatigueValue - fatigueReduction);
-        tracker.AdjustExertion(-exertionReduction);
+        tracker.fatigueValue             = Mathf.Max(0f, tracker.fatigueValue - CureAllConsts.FATIGUE_REDUCTION);
+        tracker.AdjustExertion(-CureAllConsts.EXERTION_REDUCTION);
 
         if (FatigueConsts.DebugMode)
         {
             FatigueConsts.Logger?.LogInfo(
                 $"[coopPlus/CureAll] Use consumed by {character.characterName}: " +
-                $"-{fatigueReduction:F2} fatigue, " +
-                $"-{exertionReduction:F2} exertion"
+                $"-{CureAllConsts.FATIGUE_REDUCTION:F2} fatigue, " +
+                $"-{CureAllConsts.EXERTION_REDUCTION:F2} exertion"
             );
         }
     }

@@ -34,10 +34,8 @@ internal static class CursedSkull_ItemCooking_Explode_Patch
     [HarmonyPrefix]
     private static void Prefix(ItemCooking __instance)
     {
-        const float holeRange = 900f;
-
         Item item = ((ItemComponent)__instance).item;
-        if (item == null || item.itemID != 25) return;
+        if (item == null || item.itemID != CursedSkullConsts.ITEM_ID) return;
 
         Vector3 pos = ((Component)__instance).transform.position;
         int cleared = 0;
@@ -47,13 +45,13 @@ internal static class CursedSkull_ItemCooking_Explode_Patch
         {
             if (c == null) continue;
             float dist = Vector3.Distance(pos, c.Center);
-            if (dist > holeRange) continue;
+            if (dist > CursedSkullConsts.EXPLOSION_RADIUS) continue;
             if (FatigueConsts.ClearFatigue(c)) cleared++;
             if (DizzinessConsts.ClearDizziness(c)) cleared++;
             c.GetComponent<FatigueTracker>()?.ClearExertion();
         }
 
         if (CursedSkullConsts.DebugMode)
-            FatigueConsts.Logger?.LogInfo($"[coopPlus/CursedSkull] Explosion cleared {cleared} tracker(s) within {holeRange} units");
+            FatigueConsts.Logger?.LogInfo($"[coopPlus/CursedSkull] Explosion cleared {cleared} tracker(s) within {CursedSkullConsts.EXPLOSION_RADIUS} units");
     }
 }

@@ -14,7 +14,7 @@ internal static class Napberry_Item_Consume_Patch
     [HarmonyPostfix]
     private static void Postfix(Item __instance, int consumerID)
     {
-        if (__instance.itemID != 110) return;
+        if (__instance.itemID != NapberryConsts.ITEM_ID) return;
         var pv = PhotonNetwork.GetPhotonView(consumerID);
         // The consumer ID is resolved as a Photon view; a remote consumer's state is left to that
         // player's own client.
