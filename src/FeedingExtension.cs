@@ -70,10 +70,10 @@ namespace coopPlus
             // Example: marked at t=10.0, a call at t=10.8 gives 0.8 ≤ 1, so 0.2 becomes 0.252. A
             // call at t=11.2 passes unchanged and leaves the old mark for pruning.
             if (feedTimes.TryGetValue(actorID, out float t)
-                && Time.time - t <= 1f)
+                && Time.time - t <= FeedingConsts.FED_WINDOW)
             {
                 float original = add;
-                add *= 1.26f;
+                add *= FeedingConsts.EXTRA_STAMINA_MULTIPLIER;
                 if (FeedingConsts.DebugMode)
                     FeedingConsts.Logger?.LogInfo(
                         $"[coopPlus/Feeding] {__instance.characterName} fed! Extra stamina: {original:F2} → {add:F2}");
@@ -107,11 +107,11 @@ namespace coopPlus
             // clients' copies skip it.
             if (!__instance.IsLocal) return;
 
-            __instance.AddExtraStamina(0.05f);
+            __instance.AddExtraStamina(FeedingConsts.FLAT_EXTRA_STAMINA_BONUS);
 
             if (FeedingConsts.DebugMode)
                 FeedingConsts.Logger?.LogInfo($"[coopPlus/Feeding] Receiver flat bonus: {__instance.characterName} "
-                    + $"+{0.05f:F2} stamina");
+                    + $"+{FeedingConsts.FLAT_EXTRA_STAMINA_BONUS:F2} stamina");
         }
     }
 
@@ -129,11 +129,11 @@ namespace coopPlus
             // pays 0.025.
             if (!giver.IsLocal) return;
 
-            giver.AddExtraStamina(0.025f);
+            giver.AddExtraStamina(FeedingConsts.GIVER_FLAT_EXTRA_STAMINA_BONUS);
 
             if (FeedingConsts.DebugMode)
                 FeedingConsts.Logger?.LogInfo($"[coopPlus/Feeding] Giver flat bonus: {giver.characterName} "
-                    + $"+{0.025f:F2} stamina");
+                    + $"+{FeedingConsts.GIVER_FLAT_EXTRA_STAMINA_BONUS:F2} stamina");
         }
     }
 

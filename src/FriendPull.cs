@@ -40,18 +40,18 @@ namespace coopPlus
                 if (Mathf.Approximately(operand, 4f))
                 {
                     list[i] = new CodeInstruction(System.Reflection.Emit.OpCodes.Ldc_R4,
-                                                    6.3f);
+                                                    FriendPullConsts.PULL_RANGE);
                     if (FriendPullConsts.DebugMode)
                         UnityEngine.Debug.Log(
-                            $"[coopPlus/FriendPull] Reach range 4 → {6.3f}");
+                            $"[coopPlus/FriendPull] Reach range 4 → {FriendPullConsts.PULL_RANGE}");
                 }
                 else if (Mathf.Approximately(operand, 60f))
                 {
                     list[i] = new CodeInstruction(System.Reflection.Emit.OpCodes.Ldc_R4,
-                                                    60f);
+                                                    FriendPullConsts.PULL_ANGLE_DEGREES);
                     if (FriendPullConsts.DebugMode)
                         UnityEngine.Debug.Log(
-                            $"[coopPlus/FriendPull] Reach angle 60 → {60f}");
+                            $"[coopPlus/FriendPull] Reach angle 60 → {FriendPullConsts.PULL_ANGLE_DEGREES}");
                 }
             }
 
@@ -96,7 +96,7 @@ namespace coopPlus
             float helperAngle = Vector3.Angle(helper.data.lookDirection, target.Center - helper.Center);
             // Vector3.Angle gives 0 to 180 degrees. Example: a helper looking 70° away fails here
             // even if the target looks straight back.
-            if (helperAngle > 60f)
+            if (helperAngle > FriendPullConsts.PULL_ANGLE_DEGREES)
             {
                 __result = false;
                 return false;
@@ -104,7 +104,7 @@ namespace coopPlus
 
             // Mutual gaze: target looks within 60° of helper.
             float targetAngle = Vector3.Angle(target.data.lookDirection, helper.Center - target.Center);
-            if (targetAngle > 60f)
+            if (targetAngle > FriendPullConsts.PULL_ANGLE_DEGREES)
             {
                 __result = false;
                 return false;
@@ -131,7 +131,7 @@ namespace coopPlus
             // Example: rewarded at t=10.0, a true result at t=11.0 returns here. At t=11.7 the
             // pair is rewarded again and the stamp moves to 11.7.
             if (_lastPullRewardTimeByPair.TryGetValue(rewardPair, out float lastReward)
-                && now - lastReward < 1.67f)
+                && now - lastReward < FriendPullConsts.PULL_DRAIN_COOLDOWN)
                 return;
             // The stamp is set before the height check, so a window starts even when only the
             // airborne penalty, or nothing, is paid.
@@ -141,29 +141,29 @@ namespace coopPlus
             {
                 // An airborne helper pays this on every unthrottled window, independent of the
                 // height check below.
-                StaminaHelper.ApplyStaminaPenalty(helper, 0.05f);
+                StaminaHelper.ApplyStaminaPenalty(helper, FriendPullConsts.PULL_STAMINA_COST);
             }
 
             // Example: a helper at Center y = 10.0 needs the target below 8.25, so a target at 8.5
             // gets no bonus.
-            bool isDownwardDeltaY = target.Center.y < helper.Center.y - 1.75f;
+            bool isDownwardDeltaY = target.Center.y < helper.Center.y - FriendPullConsts.PULL_UP_HEIGHT_THRESHOLD;
 
             // Only reward an actual pull-up (target lower than helper).
             if (!isDownwardDeltaY) return;
 
             // Flat reward for both helper and target.
-            helper.AddExtraStamina(0.015f);
+            helper.AddExtraStamina(FriendPullConsts.PULLER_EXTRA_STAMINA_GAIN);
 
             // The target gets 0.023 against the helper's 0.015. Both calls pass through the
             // AddExtraStamina feed-multiplier prefix.
-            target.AddExtraStamina(0.023f);
+            target.AddExtraStamina(FriendPullConsts.PULLED_EXTRA_STAMINA_GAIN);
 
             if (FriendPullConsts.DebugMode)
                 coopPlusPlugin.Logger.LogInfo(
                     $"[coopPlus/FriendPull] Pull-up: {helper.characterName} → {target.characterName} " +
                     $"(Δy={helper.Center.y - target.Center.y:F2}m, " +
-                    $"helper +{0.015f:F2}, " +
-                    $"target +{0.023f:F2})");
+                    $"helper +{FriendPullConsts.PULLER_EXTRA_STAMINA_GAIN:F2}, " +
+                    $"target +{FriendPullConsts.PULLED_EXTRA_STAMINA_GAIN:F2})");
 
             // Opportunistic prune every 30 seconds so the throttle map stays small.
             if (now - _lastPruneTime > 30f)
@@ -216,7 +216,7 @@ namespace coopPlus
             if (!target.data.isClimbing) return;
             // Example: with pullTarget y = 5.0, a climbing target whose Center y is below 6.0 is
             // accepted, including every target below the pull point.
-            if (target.Center.y < pullTarget.y + 1f)
+            if (target.Center.y < pullTarget.y + FriendPullConsts.PULL_VERTICAL_LIMIT)
                 __result = true;
         }
     }
@@ -232,8 +232,8 @@ namespace coopPlus
         private static void Prefix(Character __instance, UnityEngine.Vector3 target, ref float force)
         {
             // Skip when the multipliers are equal.
-            if (UnityEngine.Mathf.Approximately(1f, 1f)) return;
-            force *= 1f;
+            if (UnityEngine.Mathf.Approximately(FriendPullConsts.PULL_FORCE_MULTIPLIER, 1f)) return;
+            force *= FriendPullConsts.PULL_FORCE_MULTIPLIER;
         }
     }
 
@@ -328,7 +328,7 @@ namespace coopPlus
             if (c == null) return;
             // Example: a call at t=3.0 protects through t=3.666, and because of <= a check at
             // exactly 3.666 is still protected.
-            _protectUntil[c] = Time.time + 0.666f;
+            _protectUntil[c] = Time.time + FriendPullConsts.STAMINA_FREEZE_COOLDOWN;
         }
 
         public static bool IsProtected(Character c)

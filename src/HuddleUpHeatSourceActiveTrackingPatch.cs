@@ -121,16 +121,16 @@ internal static class CharacterHeatEmission_Patch
 
         if (HuddleUpConsts.DebugMode)
             HuddleUpConsts.Logger?.LogInfo($"[coopPlus/HuddleUp] {giver?.characterName} → {target.characterName}: " +
-                $"reduced cold {reduction:F3} (total {stack:F3}/{0.025f:F2})");
+                $"reduced cold {reduction:F3} (total {stack:F3}/{HuddleUpConsts.REQUIRED_COLD_REDUCTION:F2})");
 
         // E.g. drops of 0.01 per frame reach 0.03 on the third frame; the stack then resets to 0,
         // so the 0.005 over the threshold is lost, and 0.0042 stamina is added.
-        if (stack >= 0.025f)
+        if (stack >= HuddleUpConsts.REQUIRED_COLD_REDUCTION)
         {
             perSource[sourceId] = 0f;
-            target.AddExtraStamina(0.0042f);
+            target.AddExtraStamina(HuddleUpConsts.STAMINA_REWARD);
             if (HuddleUpConsts.DebugMode)
-                HuddleUpConsts.Logger?.LogInfo($"[coopPlus/HuddleUp] {target.characterName} gained {0.0042f:F2} bonus stamina from huddling with {giver?.characterName}");
+                HuddleUpConsts.Logger?.LogInfo($"[coopPlus/HuddleUp] {target.characterName} gained {HuddleUpConsts.STAMINA_REWARD:F2} bonus stamina from huddling with {giver?.characterName}");
         }
     }
 }
@@ -153,14 +153,14 @@ public static class HuddleUpState
     public static void CleanupIfDue()
     {
         // Runs only on frames whose number is a multiple of 3600.
-        if (Time.frameCount % 3600 != 0) return;
+        if (Time.frameCount % HuddleUpConsts.CLEANUP_INTERVAL_FRAMES != 0) return;
         float now = Time.time;
         List<int> stale = null;
         foreach (var kv in _heatSourceLastActiveTime)
         {
             // IDs are collected first because removing entries from a dictionary while enumerating
             // it would throw.
-            if (now - kv.Value > 30f) { stale ??= new List<int>(); stale.Add(kv.Key); }
+            if (now - kv.Value > HuddleUpConsts.SOURCE_STALE_SECONDS) { stale ??= new List<int>(); stale.Add(kv.Key); }
         }
         if (stale == null) return;
         foreach (int id in stale)
