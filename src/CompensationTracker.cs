@@ -19,7 +19,7 @@ namespace coopPlus
 
         public void ResetWindow(float currentTime)
         {
-            if (currentTime - LastCompensationTime > 10f)
+            if (currentTime - LastCompensationTime > ScuttleConsts.COMPENSATION_WINDOW_SECONDS)
             {
                 CompensationAmountInWindow = 0f;
                 LastCompensationTime = currentTime;

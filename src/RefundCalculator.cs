@@ -22,8 +22,7 @@ namespace coopPlus
             {
                 ascentDiff *= 4f;
             }
-            // 0.14f is the base climb stamina per second.
-            return 0.14f * ascentDiff;
+            return ScuttleConsts.TENDERFOOT_BASELINE * ascentDiff;
         }
 
         // Expected drain rate by pitch, interpolated linearly:
@@ -37,28 +36,28 @@ namespace coopPlus
             float baseline = GetDifficultyBaseline();
 
             // Ideal grip band.
-            if (pitch >= -10f && pitch <= 0f)
+            if (pitch >= ScuttleConsts.MAX_PITCH_FOR_EXPLOIT && pitch <= ScuttleConsts.MIN_PITCH_FOR_PENALTY)
             {
                 return baseline;
             }
 
             // Upward climb.
-            if (pitch > 0f)
+            if (pitch > ScuttleConsts.MIN_PITCH_FOR_PENALTY)
             {
                 // Example: pitch 30 gives 1.75 times baseline; pitch 60 and above hits the 2.5
                 // cap.
-                float upward = 1f + (pitch - 0f) / 60f * 1.5f;
-                return baseline * Mathf.Min(upward, 2.5f);
+                float upward = 1f + (pitch - ScuttleConsts.MIN_PITCH_FOR_PENALTY) / 60f * 1.5f;
+                return baseline * Mathf.Min(upward, ScuttleConsts.MAX_ANGLE_MULTIPLIER);
             }
 
             // Downward climb.
-            if (pitch < -10f)
+            if (pitch < ScuttleConsts.MAX_PITCH_FOR_EXPLOIT)
             {
-                float downwardRange = Mathf.Abs(pitch) - Mathf.Abs(-10f);
+                float downwardRange = Mathf.Abs(pitch) - Mathf.Abs(ScuttleConsts.MAX_PITCH_FOR_EXPLOIT);
                 // Example: pitch -40 is 30 past the band and gives 0.55 times baseline; the 0.1
                 // floor is reached at -70.
                 float downward = 1f - downwardRange / 60f * 0.9f;
-                return baseline * Mathf.Max(downward, 0.1f);
+                return baseline * Mathf.Max(downward, ScuttleConsts.MIN_ANGLE_MULTIPLIER);
             }
 
             return baseline;
@@ -75,12 +74,12 @@ namespace coopPlus
             var extraLoss = actualLoss - expectedLoss;
 
             // Losses within 0.02 of the expected amount count as normal and get nothing.
-            if (extraLoss <= 0.02f) return 0.0f;
+            if (extraLoss <= ScuttleConsts.MIN_OVERDRAIN_TO_REFUND) return 0.0f;
 
             // Example at baseline 0.14: a one-second level climb losing 0.3 is 0.16 over, giving a
             // refund of 0.152.
-            var refund = extraLoss * 0.95f;
-            refund = Mathf.Min(refund, 0.35f);
+            var refund = extraLoss * ScuttleConsts.REFUND_PERCENTAGE;
+            refund = Mathf.Min(refund, ScuttleConsts.MAX_REFUND_PER_EVENT);
 
             // This works out to max(0, actualLoss), so the refund never exceeds the stamina
             // actually lost.

@@ -15,7 +15,7 @@ namespace coopPlus
 
         public void ResetWindow(float currentTime)
         {
-            if (currentTime - LastRefundTime > 10f)
+            if (currentTime - LastRefundTime > ScuttleConsts.REFUND_WINDOW_SECONDS)
             {
                 RefundAmountInWindow = 0f;
                 LastRefundTime = currentTime;
@@ -26,7 +26,7 @@ namespace coopPlus
         {
             // Example: with 0.5 already paid, a 0.15 refund is refused outright rather than paid
             // in part.
-            return RefundAmountInWindow + amount <= 0.6f;
+            return RefundAmountInWindow + amount <= ScuttleConsts.MAX_REFUND_PER_WINDOW;
         }
 
         public void AddRefund(float amount)

@@ -101,12 +101,12 @@ namespace coopPlus
                     tracker.RegisterReGrab(currentTime);
                     var reGrabs = tracker.ConsecutiveReGrabs;
 
-                    if (reGrabs >= 2)
+                    if (reGrabs >= ScuttleConsts.PENALTY_START_AT)
                     {
                         // Example: re-grab 2 costs 0.15, re-grab 3 costs 0.225, and re-grab 4 or
                         // later is capped at 0.3.
-                        var penaltyMultiplier = Mathf.Min(1.0f + (reGrabs - 2) * 0.5f, 2.0f);
-                        var penaltyAmount = 0.15f * penaltyMultiplier;
+                        var penaltyMultiplier = Mathf.Min(1.0f + (reGrabs - ScuttleConsts.PENALTY_START_AT) * ScuttleConsts.REGRAB_PENALTY_MULTIPLIER, ScuttleConsts.MAX_REGRAB_PENALTY_MULTIPLIER);
+                        var penaltyAmount = ScuttleConsts.REGRAB_PENALTY * penaltyMultiplier;
 
                         StaminaHelper.ApplyStaminaPenalty(character, penaltyAmount);
 
@@ -140,12 +140,12 @@ namespace coopPlus
                 );
 
                 // Give immediate compensation for forced re-grabs (0.08-0.25 stamina, scaled by pitch)
-                if (pitch > 0f)
+                if (pitch > ScuttleConsts.MIN_PITCH_FOR_PENALTY)
                 {
                     // Example: pitch 30 gives factor 0.5 and 0.165 stamina; pitch 60 or more gives
                     // the 0.25 maximum, and pitch 0 or below gives nothing.
-                    var refundFactor = Mathf.Clamp01((pitch - 0f) / 60f);
-                    var immediateCompensation = Mathf.Lerp(0.08f, 0.25f, refundFactor);
+                    var refundFactor = Mathf.Clamp01((pitch - ScuttleConsts.MIN_PITCH_FOR_PENALTY) / 60f);
+                    var immediateCompensation = Mathf.Lerp(ScuttleConsts.MIN_IMMEDIATE_COMPENSATION, ScuttleConsts.MAX_IMMEDIATE_COMPENSATION, refundFactor);
 
                     var compensationTracker = GetCompensationTracker(character);
                     // Opens a fresh window only if the last one began more than 10 s ago;
@@ -293,7 +293,7 @@ namespace coopPlus
                     );
 
                     // Climbs shorter than 0.2 s, or with no net stamina loss, get no final refund.
-                    if (climbDuration >= 0.2f && climbLoss > 0)
+                    if (climbDuration >= ScuttleConsts.MIN_CLIMB_DURATION_SECONDS && climbLoss > 0)
                     {
                         var refund = RefundCalculator.CalculateRefund(climbDuration, climbLoss, climbStart, pitch);
 
@@ -326,7 +326,7 @@ namespace coopPlus
                                 LogWarning(
                                     $"FINAL REFUND | Pitch={pitch:F1}° | Duration={climbDuration * 1000f:F0}ms | " +
                                     $"Expected={expectedLoss:F3} | Actual={climbLoss:F3} | Over={lossOverExpected:F3} | " +
-                                    $"Refund={refund:F3} | Total={tracker.Refund.RefundAmountInWindow:F3}/{0.6f:F3}"
+                                    $"Refund={refund:F3} | Total={tracker.Refund.RefundAmountInWindow:F3}/{ScuttleConsts.MAX_REFUND_PER_WINDOW:F3}"
                                 );
                                 // A paid refund also ends any re-grab chain for this view.
                                 tracker.Reset();
