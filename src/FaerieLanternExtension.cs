@@ -74,9 +74,8 @@ namespace coopPlus
         [HarmonyPrefix]
         private static void Prefix(ItemCooking __instance)
         {
-            // The cast reaches the item field through ItemComponent. A missing item or any other
-            // ID exits without effect.
-            var item = ((ItemComponent)__instance).item;
+            // A missing item or any other ID exits without effect.
+            var item = __instance.item;
             if (item == null || item.itemID != FaerieLanternConsts.ITEM_ID) return;
 
             // Adjust nearby trackers with linear falloff.

@@ -109,7 +109,7 @@ internal static class CureAll_AOE_Explode_Patch
 
         if (!Photon.Pun.PhotonNetwork.IsMasterClient) return;
 
-        Collider[] colliders = Physics.OverlapSphere(__instance.transform.position, __instance.range, (int)HelperFunctions.GetMask(__instance.mask));
+        Collider[] colliders = Physics.OverlapSphere(__instance.transform.position, __instance.range, HelperFunctions.GetMask(__instance.mask));
         List<Character> characters = new List<Character>();
 
         Character hitCharacter;
@@ -140,7 +140,7 @@ internal static class CureAll_AOE_Explode_Patch
 
             // The target is skipped when requireLineOfSigh is set and terrain lies between the
             // blast and the target's center.
-            if (__instance.requireLineOfSigh && (bool)HelperFunctions.LineCheck(__instance.transform.position, target.Center, HelperFunctions.LayerType.TerrainMap).transform) continue;
+            if (__instance.requireLineOfSigh && HelperFunctions.LineCheck(__instance.transform.position, target.Center, HelperFunctions.LayerType.TerrainMap).transform) continue;
 
             float fatigueReduction = CureAllConsts.AOE_FATIGUE_REDUCTION_BASE * factor;
 

@@ -17,9 +17,7 @@ internal static class CursedSkull_Action_ApplyMassAffliction_Patch
     [HarmonyPostfix]
     private static void Postfix(Action_ApplyMassAffliction __instance)
     {
-        // The cast to Action_ApplyAffliction gives access to the affliction field that base type
-        // declares.
-        if (((Action_ApplyAffliction)__instance).affliction is not Peak.Afflictions.Affliction_ClearAllStatus) return;
+        if (__instance.affliction is not Peak.Afflictions.Affliction_ClearAllStatus) return;
         Character localCharacter = Character.localCharacter;
         if (localCharacter == null) return;
         FatigueConsts.ClearFatigue(localCharacter);
@@ -34,10 +32,10 @@ internal static class CursedSkull_ItemCooking_Explode_Patch
     [HarmonyPrefix]
     private static void Prefix(ItemCooking __instance)
     {
-        Item item = ((ItemComponent)__instance).item;
+        Item item = __instance.item;
         if (item == null || item.itemID != CursedSkullConsts.ITEM_ID) return;
 
-        Vector3 pos = ((Component)__instance).transform.position;
+        Vector3 pos = __instance.transform.position;
         int cleared = 0;
         // Loops over every character, local or remote, so this client clears its own copy of each
         // nearby tracker. cleared counts each successful clear, so one character can add 2.

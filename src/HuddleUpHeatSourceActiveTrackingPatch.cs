@@ -57,7 +57,7 @@ internal static class CharacterHeatEmission_Patch
 
         // The emitter component's instance ID, not a Photon view ID, keys both the activity times
         // and the per-source stacks.
-        int sourceId = ((UnityEngine.Object)__instance).GetInstanceID();
+        int sourceId = __instance.GetInstanceID();
         HuddleUpState.UpdateHeatSourceActivity(sourceId);
 
         int frame = Time.frameCount;

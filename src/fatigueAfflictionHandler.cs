@@ -40,8 +40,8 @@ namespace coopPlus
             FatigueTracker tracker = character.GetComponent<FatigueTracker>();
             if (tracker == null) return;
 
-            // The view ID, reached through the MonoBehaviourPun cast, is the dictionary key.
-            int viewID = ((MonoBehaviourPun)character).photonView.ViewID;
+            // The view ID is the dictionary key.
+            int viewID = character.photonView.ViewID;
 
             // Only FasterBoi is tracked; any other affliction returns before anything changes.
             if (!(affliction is Affliction_FasterBoi)) return;
@@ -82,7 +82,7 @@ namespace coopPlus
             if (tracker == null)
                 return;
 
-            int viewID = ((MonoBehaviourPun)character).photonView.ViewID;
+            int viewID = character.photonView.ViewID;
 
             AfflictionData data;
             // All three must hold: an entry exists for this view, it was recorded as FasterBoi,
@@ -117,7 +117,7 @@ namespace coopPlus
             if (character == null) return false;
             // Any stored entry counts as blocked, and entries are only created for local
             // characters.
-            int viewID = ((MonoBehaviourPun)character).photonView.ViewID;
+            int viewID = character.photonView.ViewID;
             return activeAfflictions.ContainsKey(viewID);
         }
     }
