@@ -92,13 +92,12 @@ namespace coopPlus
             }
 
             // 轻微随机扰动
-            float noiseScale = baseStrength;
-            Vector2 noise2 = new Vector2(
-                (Mathf.PerlinNoise(Time.time * 1.5f, 0f) - 0.5f) * 8f * noiseScale,
-                (Mathf.PerlinNoise(Time.time * 1.2f, 1000f) - 0.5f) * 5f * noiseScale
+            Vector2 swayNoise = new Vector2(
+                (Mathf.PerlinNoise(Time.time * 1.5f, 0f) - 0.5f) * 8f * baseStrength,
+                (Mathf.PerlinNoise(Time.time * 1.2f, 1000f) - 0.5f) * 5f * baseStrength
             );
-            lookDeltaX += noise2.x;
-            lookDeltaY += noise2.y;
+            lookDeltaX += swayNoise.x;
+            lookDeltaY += swayNoise.y;
 
             // Deltas are scaled by frame time times 3, so an X delta of 60 at full strength moves
             // lookValues.x at 180 per second at the sine's peak.

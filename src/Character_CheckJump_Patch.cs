@@ -21,10 +21,8 @@ namespace coopPlus
             if (tracker == null)
                 return;
 
-            float dizzinessValue = tracker.dizzinessValue;
-            
             // 眩晕值超过0.7时
-            if (dizzinessValue > 0.7f)
+            if (tracker.dizzinessValue > 0.7f)
             {
                 __result = false;  // 禁止跳跃
             }

@@ -211,8 +211,7 @@ namespace coopPlus
 
             if (fatigueTracker != null)
             {
-                float fg = fatigueTracker.fatigueValue;
-                if (fg > 0.05f)
+                if (fatigueTracker.fatigueValue > 0.05f)
                 {
                     __result = true;
                 }
@@ -220,8 +219,7 @@ namespace coopPlus
 
             if (dizzinessTracker != null)
             {
-                float dz = dizzinessTracker.dizzinessValue;
-                if (dz > 0.05f)
+                if (dizzinessTracker.dizzinessValue > 0.05f)
                 {
                     __result = true;
                 }

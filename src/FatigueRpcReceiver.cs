@@ -45,7 +45,6 @@ namespace coopPlus
             FatigueTracker tracker = GetComponent<FatigueTracker>();
             if (tracker == null) return;
 
-            float before = tracker.fatigueValue;
             // Floored at 0, so 0.1 minus 0.3 gives 0.
             tracker.fatigueValue = Mathf.Max(0f, tracker.fatigueValue - amount);
         }

@@ -63,8 +63,7 @@ public class FatigueTracker : MonoBehaviour
             if (rb == null) return false;
 
             _smoothedVelocity = _smoothedVelocity * _velocitySmoothing + rb.linearVelocity.magnitude * (1f - _velocitySmoothing);
-            bool result = _smoothedVelocity < 1.5f;
-            return result;
+            return _smoothedVelocity < 1.5f;
         }
     }
 
@@ -120,13 +119,6 @@ public class FatigueTracker : MonoBehaviour
         if (character.refs.afflictions.HasAfflictionType(Affliction.AfflictionType.Spores, out _)) return true;
         if (character.refs.afflictions.HasAfflictionType(Affliction.AfflictionType.Blizzard, out _)) return true;
         return false;
-    }
-
-    // Bonus stamina as a fraction (0.0–1.0).
-    private float GetBonusStaminaPercentage()
-    {
-        var raw = character.data.extraStamina;
-        return Mathf.Clamp01(raw);
     }
 
     private float GetCurrentMaxStamina()
@@ -236,8 +228,7 @@ public class FatigueTracker : MonoBehaviour
     /// </summary>
     private void UpdateZeroStaminaPenalty()
     {
-        bool isZeroStamina = IsTrulyOutOfStamina();
-        if (!isZeroStamina) return;
+        if (!IsTrulyOutOfStamina()) return;
         bool isRealExertion = character.data.sinceUseStamina <= 1.0f;
         bool isBlockedByStun = character.data.outOfStaminaFor != 0f;
         bool isGroundedStamina = character.data.lastFrameTotalStamina <= 0.005f;
@@ -267,32 +258,23 @@ public class FatigueTracker : MonoBehaviour
         bool isClimbingAction = character.data.isClimbing || character.data.isRopeClimbing || character.data.isVineClimbing;
 
         bool isValidExertionWindow = false;
-        string actionType = "UNKNOWN";
 
         if (character.data.isSprinting)
         {
             isValidExertionWindow = true;
-            actionType = "SPRINT";
         }
         else if (isClimbingAction)
         {
             isValidExertionWindow = true;
-            actionType = "CLIMB";
         }
         else if (character.data.sinceJump < 0.1f)
         {
             isValidExertionWindow = true;
-            actionType = "JUMP";
         }
         else if (character.data.isGrounded &&
                 character.data.worldMovementInput.magnitude > 0.5f)
         {
             isValidExertionWindow = false;
-            actionType = "MOVE";
-        }
-        else
-        {
-            actionType = "OTHER";
         }
 
         if (isValidExertionWindow)
@@ -300,36 +282,12 @@ public class FatigueTracker : MonoBehaviour
             _lastValidStaminaUseTime = now;
         }
 
-        bool isBonusOnly = character.data.currentStamina == 0f && character.data.extraStamina > 0f;
-        bool isPrimaryOnly = character.data.currentStamina > 0f;
-
-        float secondaryDrainMult = GetBonusStaminaPercentage();
-
-        float fatigueMultiplier = 1f;
-        string usageType = "PRIMARY";
-
-        // No secondary-charge fatigue scaling — simplify to flat 1.0 multiplier
-        if (isBonusOnly)
-        {
-            fatigueMultiplier = 1f;
-            usageType = isClimbingAction ? "BONUS_CLIMB" : "BONUS";
-        }
-        else if (isPrimaryOnly)
-        {
-            fatigueMultiplier = 1f;
-            usageType = isClimbingAction ? "PRIMARY_CLIMB" : "PRIMARY";
-        }
-
-        float combinedFactor = fatigueMultiplier;
-        combinedFactor = Mathf.Clamp(combinedFactor, 1f, 1f);
-
         // The 0.016 s floor bounds the instant rate when delta is 0 or tiny: usage 0.02 with delta
         // 0 gives 1.25 per second, and the smoothed rate then moves 20% of the way toward it.
         float instantRate = usage / Mathf.Max(0.016f, delta);
         _staminaUsageRate = Mathf.Lerp(_staminaUsageRate, instantRate, _staminaRateSmoothing);
 
-        float adjustedUsage = usage * combinedFactor;
-        _staminaUsedInWindow += adjustedUsage;
+        _staminaUsedInWindow += usage;
         // UpdateStaminaWindow measures idle time from this stamp, so any spend postpones the decay
         // of the total and of the rate.
         _lastStaminaTime = now;
@@ -347,8 +305,7 @@ public class FatigueTracker : MonoBehaviour
                 CurrentExertionLevel
             );
 
-            // No secondary-charge fatigue reduction
-            float baseFatigueGain = usage * consumptionRate * combinedFactor;
+            float baseFatigueGain = usage * consumptionRate;
             float finalFatigueGain = baseFatigueGain * FatigueConsts.GetGainMultiplier();
 
             // Fatigue is capped at 1 because the bar patch multiplies the full bar width by it.

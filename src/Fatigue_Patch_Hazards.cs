@@ -72,18 +72,6 @@ internal static class CureAll_AOE_Explode_Patch
         {
             if (hasExplodedField != null) hasExplodedField.SetValue(__instance, true);
 
-            float originalStatusAmount = __instance.statusAmount;
-            bool originalHasAffliction = __instance.hasAffliction;
-            Peak.Afflictions.Affliction originalAffliction = __instance.affliction;
-
-            __instance.statusAmount = 0f;
-            __instance.hasAffliction = false;
-            __instance.affliction = null;
-
-            __instance.statusAmount = originalStatusAmount;
-            __instance.hasAffliction = originalHasAffliction;
-            __instance.affliction = originalAffliction;
-
             return true;
         }
         finally

@@ -18,7 +18,7 @@ namespace coopPlus
             if (consumerID == -1) return;
 
             // 1) Try to see if this is a *feeder-character* (ghost/feeder) path
-            if (__instance.TryGetFeeder(out Character feedroot))
+            if (__instance.TryGetFeeder(out _))
             {
                 return;
             }

@@ -233,8 +233,7 @@ namespace coopPlus
             if (rb != null)
             {
                 // Sustained fast movement → gain
-                Vector3 velocity = rb.linearVelocity;
-                float speed = velocity.magnitude;
+                float speed = rb.linearVelocity.magnitude;
 
                 if (speed > DizzinessConsts.SPEED_THRESHOLD)
                 {
