@@ -46,13 +46,13 @@ internal static class Action_ApplyAffliction_Patch
             return;
 
         // Check if it's one of the afflictions you want to track
-        if (affliction is Affliction_InfiniteStamina isAffliction)
+        if (affliction is Affliction_InfiniteStamina infiniteStamina)
         {
-            FatigueAfflictionHandler.OnAfflictionApplied(character, isAffliction);
+            FatigueAfflictionHandler.OnAfflictionApplied(character, infiniteStamina);
         }
-        else if (affliction is Affliction_FasterBoi fbAffliction)
+        else if (affliction is Affliction_FasterBoi fasterBoi)
         {
-            FatigueAfflictionHandler.OnAfflictionApplied(character, fbAffliction);
+            FatigueAfflictionHandler.OnAfflictionApplied(character, fasterBoi);
         }
     }
 }

@@ -113,7 +113,7 @@ public class FatigueTracker : MonoBehaviour
     /// True while the character has a Spores or Blizzard affliction; either one blocks fatigue gain
     /// from stamina use and the zero-stamina penalty.
     /// </summary>
-    private bool IsInvincible()
+    private bool HasSporesOrBlizzard()
     {
         if (character == null || character.refs?.afflictions == null) return false;
         if (character.refs.afflictions.HasAfflictionType(Affliction.AfflictionType.Spores, out _)) return true;
@@ -149,7 +149,7 @@ public class FatigueTracker : MonoBehaviour
     {
         if (character == null) return false;
         if (IsSkeleton()) return true;
-        if (IsInvincible()) return true;
+        if (HasSporesOrBlizzard()) return true;
         if (character.data.fullyPassedOut || character.data.passedOut) return true;
         if (character.data.dead) return true;
         if (character.IsGhost) return true;
@@ -230,9 +230,9 @@ public class FatigueTracker : MonoBehaviour
     {
         if (!IsTrulyOutOfStamina()) return;
         bool isRealExertion = character.data.sinceUseStamina <= 1.0f;
-        bool isBlockedByStun = character.data.outOfStaminaFor != 0f;
-        bool isGroundedStamina = character.data.lastFrameTotalStamina <= 0.005f;
-        if (!IsImmuneToStaminaDrainFatigue() && isRealExertion && isBlockedByStun && isGroundedStamina)
+        bool isOutOfStaminaTimerRunning = character.data.outOfStaminaFor != 0f;
+        bool wasEmptyLastFrame = character.data.lastFrameTotalStamina <= 0.005f;
+        if (!IsImmuneToStaminaDrainFatigue() && isRealExertion && isOutOfStaminaTimerRunning && wasEmptyLastFrame)
         {
             if (Time.time - _lastZeroStaminaFatigueTime < FatigueConsts.ZERO_STAMINA_FATIGUE_INTERVAL) return;
             _lastZeroStaminaFatigueTime = Time.time;
@@ -292,7 +292,7 @@ public class FatigueTracker : MonoBehaviour
         // of the total and of the rate.
         _lastStaminaTime = now;
 
-        bool fatigueBlocked = IsInvincible()
+        bool fatigueBlocked = HasSporesOrBlizzard()
             || IsSkeleton()
             || FatigueAfflictionHandler.IsFatigueBlocked(character)
             || IsImmuneToStaminaDrainFatigue();

@@ -83,8 +83,8 @@ namespace coopPlus
 
             // This works out to max(0, actualLoss), so the refund never exceeds the stamina
             // actually lost.
-            var actualEndStamina = Mathf.Max(0.0f, startStamina - (startStamina - actualLoss));
-            refund = Mathf.Min(refund, actualEndStamina);
+            var maxRefund = Mathf.Max(0.0f, startStamina - (startStamina - actualLoss));
+            refund = Mathf.Min(refund, maxRefund);
 
             return refund;
         }

@@ -265,9 +265,9 @@ namespace coopPlus
                     // Diminishing gain: the factor falls from 1 at zero dizziness to 0.1 at 0.8,
                     // and stays at 0.1 above that because Lerp clamps t. At 0.4 the factor is
                     // 0.55.
-                    float gainMultiplier = Mathf.Lerp(1f, 0.1f, dizzinessValue / 0.8f); 
+                    float diminishingFactor = Mathf.Lerp(1f, 0.1f, dizzinessValue / 0.8f); 
 
-                    float actualGain = capped * gainMultiplier;
+                    float actualGain = capped * diminishingFactor;
                     dizzinessValue = Mathf.Min(1f, dizzinessValue + actualGain * Time.deltaTime);
 
                     if (DizzinessConsts.DebugMode && actualGain > 0.01f)
