@@ -17,13 +17,13 @@ namespace coopPlus
         {
             if (consumerID == -1) return;
 
-            // 1) Try to see if this is a *feeder-character* (ghost/feeder) path
+            // Try to see if this is a *feeder-character* (ghost/feeder) path
             if (__instance.TryGetFeeder(out _))
             {
                 return;
             }
 
-            // 2) Normal live-character path
+            // Normal live-character path
             PhotonView pv = PhotonNetwork.GetPhotonView(consumerID);
             if (pv == null) return;
 

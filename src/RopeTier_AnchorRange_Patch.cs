@@ -21,7 +21,7 @@ namespace coopPlus
     /// Adjusts cactus rope ranges with a FIXED vertical offset from ground.
     /// </summary>
     [HarmonyPatch(typeof(RopeTier))]
-    internal static class RopeTier_FullFix_Patch
+    internal static class RopeTier_AnchorRange_Patch
     {
         // Distance settings
         public const float BLUE_PREVIEW_RANGE  = 2.0f;  // Blue (anchor can be created)
@@ -67,7 +67,7 @@ namespace coopPlus
 
             for (int i = 0; i < il.Count; i++)
             {
-                // [1] Redirect the game's distance reads:
+                // Redirect the game's distance reads:
                 //     maxAnchorGhostDistance -> maxAnchorDistance
                 if (il[i].opcode == OpCodes.Ldfld &&
                     il[i].operand is FieldInfo f &&
@@ -78,7 +78,7 @@ namespace coopPlus
                     il[i].operand = _maxAnchorDistanceField;
                 }
 
-                // [2] Replace character.Center with GetDistancePoint(character)
+                // Replace character.Center with GetDistancePoint(character)
                 //     The Character already on the stack becomes the argument of
                 //     our static helper, and its Vector3 result replaces Center.
                 if (il[i].opcode == OpCodes.Callvirt &&
@@ -90,7 +90,7 @@ namespace coopPlus
                     // unchanged (one Character consumed, one Vector3 returned), so no other
                     // instruction has to move.
                     il[i].opcode = OpCodes.Call;
-                    il[i].operand = AccessTools.Method(typeof(RopeTier_FullFix_Patch), "GetDistancePoint");
+                    il[i].operand = AccessTools.Method(typeof(RopeTier_AnchorRange_Patch), "GetDistancePoint");
                 }
             }
 
