@@ -254,7 +254,7 @@ namespace coopPlus
 
             try
             {
-                var bodypart = _getBodypartMethod.Invoke(character, new object[] { (BodypartType)0 }) as Bodypart;
+                var bodypart = _getBodypartMethod.Invoke(character, new object[] { BodypartType.Head }) as Bodypart;
                 if (bodypart != null && bodypart.transform != null)
                     return bodypart.transform.position;
             }
