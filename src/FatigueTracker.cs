@@ -271,11 +271,6 @@ public class FatigueTracker : MonoBehaviour
         {
             isValidExertionWindow = true;
         }
-        else if (character.data.isGrounded &&
-                character.data.worldMovementInput.magnitude > 0.5f)
-        {
-            isValidExertionWindow = false;
-        }
 
         if (isValidExertionWindow)
         {

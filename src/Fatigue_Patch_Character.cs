@@ -35,7 +35,7 @@ internal static class Character_AddExtraStamina_Patch
 
         if (FatigueConsts.DebugMode)
             FatigueConsts.Logger?.LogInfo($"[coopPlus/Fatigue] Bonus stamina: +{add:F3} → " +
-                $"-{fatigueReduction:F3} fatigue, exertion window -{add * FatigueConsts.EXTRA_STAMINA_FATIGUE_REDUCTION_RATIO:F3}");
+                $"-{fatigueReduction:F3} fatigue, exertion window -{fatigueReduction:F3}");
     }
 }
 
